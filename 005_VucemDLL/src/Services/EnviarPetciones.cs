@@ -1,0 +1,102 @@
+using System;
+using System.Threading.Tasks;
+using VucemDLL.Models;
+using VucemDLL.Utils;
+
+namespace VucemDLL.Services
+{
+    public class EnviarPetciones
+    {
+
+        public string PruebaRetornoString()
+        {
+            string retorno = "PruebaExitosa";
+
+            return retorno;
+        }
+
+        /// <summary>
+        /// Blocks on the async version; Task.Run keeps the wait off any captured synchronization
+        /// context.
+        /// </summary>
+        public string EnviarPeticionCelFan(string rutaXML, string enpoint)
+        {
+            return Task.Run(() => EnviarPeticionCelFanAsync(rutaXML, enpoint)).GetAwaiter().GetResult();
+        }
+
+        public async Task<string> EnviarPeticionCelFanAsync(string rutaXML, string enpoint)
+        {
+
+            string retorno = "";
+            // Sent as the SOAPAction together with the endpoint passed in.
+            string url = "https://www.w3schools.com/xml/CelsiusToFahrenheit";
+
+
+            WebServiceClient enviarPeticion = new WebServiceClient();
+            var response = await enviarPeticion.SendAsync<CelsiusToFahrenheitResponse>(enpoint, url, rutaXML);
+
+
+            retorno = response.Success.ToString() + "\n" + response.RawResponse + "\n" + (response.ErrorMessage ?? "");
+
+
+            return retorno;
+        }
+
+
+        /// <summary>
+        /// The parameters are never used; the request body comes from a fixed local file path.
+        /// </summary>
+        public string ConsultarPedimentos(string username, string password)
+        {
+            string url = "https://www.ventanillaunica.gob.mx/ventanilla-acuses-HA/ConsultaAcusesServiceWS?wsdl";
+            var service = new VucemService(url);
+
+            var response = service.EnviarPeticionAsync(@"C:\Users\usuario\Documents\Procesos\Vucem\Pruebas\Prueba1.xml", "http://www.ventanillaunica.gob.mx/ventanilla/ConsultaAcusesService/consultarAcuseCove").GetAwaiter().GetResult();
+
+            string resultado = "";
+
+            if (response.Exitoso)
+            {
+                System.Console.WriteLine("Respuesta recibida correctamente:");
+                System.Console.WriteLine(response.RawResponse);
+                resultado = response.RawResponse;
+            }
+            else
+            {
+                System.Console.WriteLine("Error:");
+                System.Console.WriteLine(response.MensajeError);
+                resultado = response.MensajeError;
+            }
+
+
+            // Returns null when the reply has no XML declaration or no closing envelope, as in a
+            // plain error message.
+            return ExtraerXmlDeMime(resultado);
+        }
+
+        private string ExtraerXmlDeMime(string rawResponse)
+        {
+            if (string.IsNullOrWhiteSpace(rawResponse))
+                return null;
+
+            int startIndex = rawResponse.IndexOf("<?xml", StringComparison.OrdinalIgnoreCase);
+            if (startIndex < 0)
+                return null;
+
+            // Buscar el cierre del Envelope SOAP
+            int endIndex = rawResponse.IndexOf("</S:Envelope>", StringComparison.OrdinalIgnoreCase);
+            if (endIndex < 0)
+                return null;
+
+            endIndex += "</S:Envelope>".Length;
+
+            return rawResponse.Substring(startIndex, endIndex - startIndex).Trim();
+        }
+
+
+    }
+
+
+
+
+}

@@ -1,0 +1,9 @@
+namespace VucemDLL.Services
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class EnviarPeticionVucem
+    {
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace VucemDLL.Services
+{
+    public class SoapVucemClient
+    {
+        private readonly string _endpoint;
+
+        public SoapVucemClient(string endpoint)
+        {
+            _endpoint = endpoint;
+        }
+
+        public async Task<string> EnviarSoapAsync(string rutaXml, string soapAction = "")
+        {
+            string xmlContent = File.ReadAllText(rutaXml);
+
+            using (var httpClient = new HttpClient())
+            {
+                // Sets a 120-second limit per request. TaskCanceledException on timeout surfaces
+                // to VucemService as a failed response.
+                httpClient.Timeout = TimeSpan.FromSeconds(120);
+
+                // Encoding.Default is the machine's ANSI code page. The file text is re-encoded
+                // with it, so non-ASCII content depends on the host settings.
+                var content = new StringContent(xmlContent, Encoding.Default, "text/xml");
+
+                if (!string.IsNullOrEmpty(soapAction))
+                {
+                    content.Headers.Add("SOAPAction", soapAction);
+                }
+                var response = await httpClient.PostAsync(_endpoint, content);
+                string responseContent = await response.Content.ReadAsStringAsync();
+
+                // Non-2xx replies throw with status and body, and the caller keeps only the
+                // exception message.
+                if (!response.IsSuccessStatusCode)
+                {
+                    throw new Exception($"Error SOAP {response.StatusCode}: {responseContent}");
+                }
+
+                return responseContent; // ← Retorna solo la respuesta
+            }
+        }
+    }
+
+
+}

@@ -36,7 +36,7 @@ namespace VucemDLL.Services
         {
             TextLog.WriteLog("Entro a EnviarCove");
             //Carga el xml
-            var doc = new System.Xml.XPath.XPathDocument(XmlReader.Create(new System.IO.StreamReader(rutaXML), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null })); 
+            var doc = new System.Xml.XPath.XPathDocument(XmlReader.Create(new System.IO.StringReader(File.ReadAllText(rutaXML)), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null })); 
 
             //Carga el XSLT
             var transform = new System.Xml.Xsl.XslCompiledTransform();

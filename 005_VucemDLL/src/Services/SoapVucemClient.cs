@@ -12,7 +12,9 @@ namespace VucemDLL.Services
 
         public SoapVucemClient(string endpoint)
         {
-            _endpoint = endpoint;
+            // VUCEM_SERVIDOR (e.g. http://127.0.0.1:8085) takes the scheme, host and port; the endpoint keeps its path.
+            string servidor = Environment.GetEnvironmentVariable("VUCEM_SERVIDOR");
+            _endpoint = string.IsNullOrEmpty(servidor) ? endpoint : new Uri(new Uri(servidor), new Uri(endpoint).PathAndQuery).ToString();
         }
 
         public async Task<string> EnviarSoapAsync(string rutaXml, string soapAction = "")

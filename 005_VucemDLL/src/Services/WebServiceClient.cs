@@ -47,6 +47,8 @@ namespace VucemDLL.Services
         // The SOAPAction header is always added, even when it is empty or null.
         content.Headers.Add("SOAPAction", soapAction);
 
+        string servidor = Environment.GetEnvironmentVariable("VUCEM_SERVIDOR");
+        if (!string.IsNullOrEmpty(servidor)) url = new Uri(new Uri(servidor), new Uri(url).PathAndQuery).ToString();
         var response = await _httpClient.PostAsync(url, content);
         string responseString = await response.Content.ReadAsStringAsync();
 

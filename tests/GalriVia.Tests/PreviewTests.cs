@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using GalriVia;
+using Xunit;
+
+namespace GalriVia.Tests
+{
+    /// <summary>
+    /// The preview and designer windows are modal: a driver thread finds the open form, acts on it through
+    /// Invoke, then closes it. The tests share one class so the windows open one at a time.
+    /// </summary>
+    public class PreviewTests
+    {
+        private const string Plantilla = @"<?xml version=""1.0"" encoding=""utf-8""?>
+<Report>
+  <ReportPage Name=""Page1"">
+    <DataBand Name=""Factura"" Height=""18.9"" DataSource=""Factura"">
+      <TextObject Name=""Folio"" Width=""75.6"" Height=""18.9"" Text=""[Factura.Folio]""/>
+      <TextObject Name=""Fecha"" Left=""75.6"" Width=""113.4"" Height=""18.9"" Text=""[Factura.Fecha]""/>
+      <DataBand Name=""Partida"" Height=""18.9"" DataSource=""Partida"">
+        <TextObject Name=""Producto"" Left=""37.8"" Width=""226.8"" Height=""18.9"" Text=""[Partida.Producto]""/>
+        <TextObject Name=""Precio"" Left=""302.4"" Width=""94.5"" Height=""18.9"" Text=""[Partida.Precio]""/>
+      </DataBand>
+    </DataBand>
+  </ReportPage>
+</Report>";
+
+        private readonly List<string> mLlamadas = new List<string>();
+
+        private FastReportProxy Reporte(string tabular)
+        {
+            FastReportProxy r = new FastReportProxy();
+            r.AddTable("Factura");
+            r.AddField("Factura", "Folio", FastReportProxy.TYPE_INTEGER);
+            r.AddField("Factura", "Fecha", FastReportProxy.TYPE_DATETIME);
+            r.AddTable("Partida");
+            r.AddField("Partida", "Folio", FastReportProxy.TYPE_INTEGER);
+            r.AddField("Partida", "Producto", FastReportProxy.TYPE_TEXT);
+            r.AddField("Partida", "Precio", FastReportProxy.TYPE_DECIMAL);
+            r.AddRelation1M("FacturaPartida", "Factura", "Folio", "Partida", "Folio");
+            r.FinishMetadata();
+            Fila(r, "Factura", 7, "20240115093000", null, 0);
+            Fila(r, "Partida", 7, null, "Lamina", 450.5);
+            Fila(r, "Partida", 7, null, "Tornillo", 1.25);
+            r.LoadTemplateString(Plantilla);
+            r.AddEDI("EDI1", "Aduana");
+            r.OnEDIClick = id => mLlamadas.Add("EDI " + id);
+            r.OnSendReportClick = (file, name) => mLlamadas.Add(name + " " + File.Exists(file) + " " + File.ReadAllText(file).Substring(0, 5));
+            r.SetTabularExportTemporaryFile(tabular);
+            r.SetExportFileName("Facturas");
+            return r;
+        }
+
+        private static void Fila(FastReportProxy r, string tabla, int folio, string fecha, string producto, double precio)
+        {
+            r.RowCreate(tabla);
+            r.RowSetInteger("Folio", folio);
+            if (fecha != null) { r.RowSetDateTime("Fecha", fecha); }
+            if (producto != null) { r.RowSetString("Producto", producto); r.RowSetDecimal("Precio", precio); }
+            r.RowFinish();
+        }
+
+        /// <summary>Runs abrir (which shows a modal window) while a thread waits for listo, runs accion and closes the window.</summary>
+        private static void Conducir(Action abrir, Func<Form, bool> listo, Action<Form> accion)
+        {
+            Exception error = null;
+            Thread driver = new Thread(() =>
+            {
+                DateTime limite = DateTime.Now.AddSeconds(30);
+                Form form = null;
+                try
+                {
+                    while (form == null || !(bool)form.Invoke(new Func<bool>(() => listo(form))))
+                    {
+                        if (DateTime.Now > limite) { throw new TimeoutException("The window didn't get ready"); }
+                        Thread.Sleep(50);
+                        form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.IsHandleCreated);
+                    }
+                    form.Invoke(new Action(() => accion(form)));
+                }
+                catch (Exception ex) { error = ex; }
+                if (form != null) { form.Invoke(new Action(form.Close)); }
+            });
+            driver.Start();
+            abrir();
+            driver.Join();
+            if (error != null) { throw error; }
+        }
+
+        private static ToolStrip Strip(Form form)
+        {
+            return (ToolStrip)form.Controls[0].Controls.Cast<Control>().First(c => c is ToolStrip);
+        }
+
+        private static string[] Textos(ToolStripItemCollection items)
+        {
+            return items.Cast<ToolStripItem>().Select(i => i.Text).ToArray();
+        }
+
+        private static ToolStripDropDownItem Menu(Form form, string texto)
+        {
+            return (ToolStripDropDownItem)Strip(form).Items.Cast<ToolStripItem>().First(i => i.Text == texto);
+        }
+
+        private static bool ConEnviar(Form form)
+        {
+            return Strip(form).Items.Cast<ToolStripItem>().Any(i => i.Text == "Enviar");
+        }
+
+        [Fact]
+        public void Preview_AddsEdiAndEnviarMenus_AndTheirItemsCallTheProcedures()
+        {
+            string tabular = Path.GetTempFileName() + ".xlsx";
+            FastReportProxy r = Reporte(tabular);
+            string[] barra = null, guardar = null, enviar = null;
+            Conducir(r.Preview, ConEnviar, form =>
+            {
+                barra = Textos(Strip(form).Items);
+                guardar = Textos(Menu(form, "Save").DropDownItems);
+                ToolStripDropDownItem menuEnviar = Menu(form, "Enviar");
+                enviar = Textos(menuEnviar.DropDownItems);
+                Menu(form, "EDI").DropDownItems[0].PerformClick();
+                menuEnviar.DropDownItems.Cast<ToolStripItem>().First(i => i.Text.Contains("PDF")).PerformClick();
+                menuEnviar.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "Prepared report").PerformClick();
+            });
+            r.Close();
+
+            // The email button and the *Client exports are hidden; Enviar mirrors Save's visible items.
+            Assert.Equal(new[] { "Save", "Enviar", "EDI" }, barra.Take(3));
+            Assert.DoesNotContain("Email", barra);
+            Assert.Equal("Tabular Excel", guardar[0]);
+            Assert.DoesNotContain("FTP", guardar);
+            Assert.Equal(guardar, enviar);
+            Assert.Equal(new[] { "EDI EDI1", "Facturas.pdf True %PDF-", "Facturas.fpx True <?xml" }, mLlamadas);
+        }
+
+        [Fact]
+        public void Preview_WritesTheTabularFile_NestedRowsRepeatTheirParent()
+        {
+            string tabular = Path.GetTempFileName() + ".xlsx";
+            FastReportProxy r = Reporte(tabular);
+            Conducir(r.Preview, ConEnviar, form => { });
+
+            List<string[]> filas = LeerHoja(tabular);
+            File.Delete(tabular);
+            Assert.Equal(new[] { "s:Folio", "s:Fecha", "s:Producto", "s:Precio" }, filas[0]);
+            // 2024-01-15 is serial day 45306.
+            Assert.Equal(new[] { "n:7", "n:45306", "s:Lamina", "n:450.5" }, filas[1]);
+            Assert.Equal(new[] { "n:7", "n:45306", "s:Tornillo", "n:1.25" }, filas[2]);
+            Assert.Equal(3, filas.Count);
+        }
+
+        /// <summary>The first sheet's rows, each cell as "s:text" or "n:number".</summary>
+        private static List<string[]> LeerHoja(string xlsx)
+        {
+            string hoja, textos;
+            using (ZipArchive zip = new ZipArchive(File.OpenRead(xlsx)))
+            {
+                hoja = new StreamReader(zip.GetEntry("xl/worksheets/sheet1.xml").Open()).ReadToEnd();
+                textos = new StreamReader(zip.GetEntry("xl/sharedStrings.xml").Open()).ReadToEnd();
+            }
+            string[] compartidos = Regex.Matches(textos, "<t[^>]*>(.*?)</t>").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+            return Regex.Matches(hoja, "<row[^>]*>(.*?)</row>").Cast<Match>().Select(row =>
+                Regex.Matches(row.Groups[1].Value, "<c ([^>]*)>(?:<v>(.*?)</v>)?</c>").Cast<Match>().Select(c =>
+                    c.Groups[1].Value.Contains("t=\"s\"") ? "s:" + compartidos[int.Parse(c.Groups[2].Value)] : "n:" + c.Groups[2].Value).ToArray()).ToList();
+        }
+
+        [Fact]
+        public void Design_OpensTheDesignerWindow_AndCloses()
+        {
+            FastReportProxy r = Reporte(Path.GetTempFileName() + ".xlsx");
+            string titulo = null;
+            Conducir(r.Design, f => f.Text.StartsWith("Designer"), form => { titulo = form.Text; });
+            r.Close();
+            Assert.NotNull(titulo);
+        }
+    }
+}

@@ -11,7 +11,7 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using Bot_Vucem_472.Data;
 using Bot_Vucem_472.Models;
-using Bot_Vucem_472.Models.RespuestaVucemDigitalizacionXML;
+using static Bot_Vucem_472.Models.RespuestaVucemDigitalizacionXML;
 using Bot_Vucem_472.Services;
 using Bot_Vucem_472.Utils;
 
@@ -849,7 +849,7 @@ namespace Bot_Vucem_472
                         else
                         {
 
-                            foreach (string error in RespuestaVucem.Body.Registro.RespuestaBase.Error.Mensaje)
+                            foreach (string error in RespuestaVucem.Body.Consulta.RespuestaBase.Error.Mensaje)
                             {
                                 if (error == $"El número de operación {registro.Adicional23} se encuentra procesando.")
                                 {
@@ -1023,10 +1023,8 @@ namespace Bot_Vucem_472
 
             foreach (var carpeta in listaCarpetas)
             {
-                // The base path and a backslash are stripped to leave the folder name. A base path
-                // that ends with a separator or differs in case leaves the full path, and then the
-                // split no longer lines up.
-                string carpetaTrabajo = carpeta.Info.FullName.Replace(empresa.PathRefere + "\\", "");
+                // The folder's own name, whatever the base path looks like.
+                string carpetaTrabajo = carpeta.Info.Name;
                 Carpeta carpeta1 = new Carpeta();
                 string[] partes = carpetaTrabajo.Split('_');
                 carpeta1.Mod = partes[3];

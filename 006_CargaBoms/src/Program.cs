@@ -32,6 +32,7 @@ class Program
 
         await GetContext(connectionString);
 
+        LimpiarDelimitadorBoms(rutaArchivo);
         await ImportarAsync(rutaArchivo, rutaLog);
 
         async Task ImportarAsync(string ruta, string rutaLog)

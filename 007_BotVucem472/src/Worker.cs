@@ -315,7 +315,7 @@ namespace Bot_Vucem_472
 
         }
 
-        private async Task<string> CrearXMLOperacion(MillenniumContext db, VUC_CATEGORIAS registro, DatosEmisor datosEmisor, Empresa empresa)
+        internal async Task<string> CrearXMLOperacion(MillenniumContext db, VUC_CATEGORIAS registro, DatosEmisor datosEmisor, Empresa empresa)
         {
             var logManager = new TextLog();
             logManager.WriteLog("Creando XML de operacion para VUC_CATEGORIAS", true);

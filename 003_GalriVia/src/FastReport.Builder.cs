@@ -132,10 +132,10 @@ namespace GalriVia
         public void MetaClear()
         {
             // Rows are cleared and relations removed before the tables. A table that still takes
-            // part in a relation cannot be removed from the DataSet.
+            // part in a relation's foreign key cannot be removed, so Reset drops those first.
             mDataSet.Clear();
             mDataSet.Relations.Clear();
-            mDataSet.Tables.Clear();
+            mDataSet.Reset();
         }
 
         /*

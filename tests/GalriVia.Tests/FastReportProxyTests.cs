@@ -178,6 +178,9 @@ namespace GalriVia.Tests
             p.DataClear();
             Row(p, "T", "S", "dos");
             Assert.Equal("dos", Printed(p));
+            p.AddTable("D");
+            p.AddField("D", "S", FastReportProxy.TYPE_TEXT);
+            Assert.True(p.AddRelation1M("R", "T", "S", "D", "S"));
             p.MetaClear();
             Assert.False(p.RowCreate("T"));
             Assert.False(p.AddField("T", "S", FastReportProxy.TYPE_TEXT));

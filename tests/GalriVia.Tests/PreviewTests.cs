@@ -33,6 +33,13 @@ namespace GalriVia.Tests
 
         private readonly List<string> mLlamadas = new List<string>();
 
+        public PreviewTests()
+        {
+            // xunit runs a shadow copy of GalriVia.dll; its DllImport("xlsx") looks for libxlsx.so beside that copy.
+            string copia = Path.Combine(Path.GetDirectoryName(typeof(FastReportProxy).Assembly.Location), "libxlsx.so");
+            if (!File.Exists(copia)) { File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libxlsx.so"), copia); }
+        }
+
         private FastReportProxy Reporte(string tabular)
         {
             FastReportProxy r = new FastReportProxy();
@@ -87,6 +94,7 @@ namespace GalriVia.Tests
                 catch (Exception ex) { error = ex; }
                 if (form != null) { form.Invoke(new Action(form.Close)); }
             });
+            driver.IsBackground = true;
             driver.Start();
             abrir();
             driver.Join();
@@ -129,7 +137,7 @@ namespace GalriVia.Tests
                 menuEnviar.DropDownItems.Cast<ToolStripItem>().First(i => i.Text.Contains("PDF")).PerformClick();
                 menuEnviar.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "Prepared report").PerformClick();
             });
-            r.Close();
+            File.Delete(tabular);
 
             // The email button and the *Client exports are hidden; Enviar mirrors Save's visible items.
             Assert.Equal(new[] { "Save", "Enviar", "EDI" }, barra.Take(3));
@@ -174,10 +182,9 @@ namespace GalriVia.Tests
         [Fact]
         public void Design_OpensTheDesignerWindow_AndCloses()
         {
-            FastReportProxy r = Reporte(Path.GetTempFileName() + ".xlsx");
+            FastReportProxy r = Reporte(null);
             string titulo = null;
             Conducir(r.Design, f => f.Text.StartsWith("Designer"), form => { titulo = form.Text; });
-            r.Close();
             Assert.NotNull(titulo);
         }
     }

@@ -165,9 +165,8 @@ namespace VucemDLL
                         string rfc = "XAXX010101000";
                         string token = "<TOKEN>";
 
-                        // The result is not written to args[1], so this command leaves no output
-                        // file.
                         resultado = petciones.ConsultarPedimentos(rfc, token);
+                        File.WriteAllText(args[1], resultado);
                         break;
 
                 }

@@ -90,9 +90,9 @@ class Program
         }
     }
     /// <summary>
-    /// Rewrites the file in place. Blank lines are dropped, every leading and trailing '|' is
-    /// removed, and each field is trimmed. For example, "| A | B ||" becomes "A|B", but "A||B"
-    /// keeps its empty middle field.
+    /// Rewrites the file in place. Blank lines are dropped, the border of a line that begins with
+    /// '|' (that '|' and the last one) is removed, and each field is trimmed. For example,
+    /// "| A | B ||" becomes "A|B|", and "A||B|" keeps all its fields.
     /// </summary>
     static void LimpiarDelimitadorBoms(string ruta)
     {
@@ -108,8 +108,8 @@ class Program
             .Select(linea =>
             {
                 // Separar usando |
-                var campos = linea
-                    .Trim('|')   // elimina | al inicio y final
+                var campos = System.Text.RegularExpressions.Regex
+                    .Replace(linea, @"^\|(.*)\|\s*$", "$1")   // elimina el borde: | al inicio y al final
                     .Split('|')
                     // Quitar espacios
                     .Select(c => c.Trim())

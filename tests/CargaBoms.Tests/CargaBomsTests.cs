@@ -104,6 +104,22 @@ public class CargaBomsTests : IDisposable
              nueva.InicioSqlDateHandle, nueva.FinSqlDateHandle));
     }
 
+    [Fact]
+    public void Program_ConservaElUltimoFactorVacio_AlLimpiarYAlVolverAImportar()
+    {
+        var archivo = Archivo("A|B|01/01/2025|12/31/2025|6|0.1|", "| A | C | 01/01/2025 | 12/31/2025 | 6 | 0.1 |  |");
+        var log = Path.Combine(_carpeta, "log.txt");
+        var args = new object[] { new[] { archivo, _cadena, log } };
+
+        typeof(BomServices).Assembly.EntryPoint!.Invoke(null, args);
+        Assert.Equal(new[] { "A|B|01/01/2025|12/31/2025|6|0.1|", "A|C|01/01/2025|12/31/2025|6|0.1|" }, File.ReadAllLines(archivo));
+        Assert.Contains("Agregados: 2", File.ReadAllLines(log));
+        Assert.All(Boms(), b => Assert.Null(b.FactorDesperdicio));
+
+        typeof(BomServices).Assembly.EntryPoint!.Invoke(null, args);
+        Assert.Contains("Sin cambios: 2", File.ReadAllLines(log));
+    }
+
     [Theory]
     [InlineData("A|B|01/01/2025|12/31/2025|1|0", "La línea no tiene las 7 columnas requeridas.")]
     [InlineData("|B|01/01/2025|12/31/2025|1||", "CodigoModelo es obligatorio.")]

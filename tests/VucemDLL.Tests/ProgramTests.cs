@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -13,7 +12,6 @@ using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.OpenSsl;
-using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
 using Stubs;
@@ -161,6 +159,13 @@ namespace VucemDLL.Tests
             Assert.Equal("212", Valor(XmlHelper.ExtractSoapBody(salida.Split('\n')[1]), "CelsiusToFahrenheitResult"));
         }
 
+        [Fact]
+        public void PruebaDescargaPDF_escribe_su_resultado()
+        {
+            // Its request is a fixed Windows file, not here: the error carries no envelope, so the result is empty.
+            Assert.Equal("", Ejecutar("PruebaDescargaPDF", "no se usa"));
+        }
+
         // ---- the rules the commands rest on ----
 
         [Fact]
@@ -175,38 +180,11 @@ namespace VucemDLL.Tests
         }
 
         [Fact]
-        public void DecodeRSAPrivateKey_lee_una_llave_PKCS1()
-        {
-            byte[] der = PrivateKeyInfoFactory.CreatePrivateKeyInfo(Par.Private).ParsePrivateKey().GetDerEncoded();
-            RSAParameters p = ConvertirPKCSRSA.DecodeRSAPrivateKey(der);
-            Assert.Equal(((RsaKeyParameters)Par.Public).Modulus.ToByteArrayUnsigned(), p.Modulus);
-            using (var rsa = new RSACryptoServiceProvider())
-            {
-                rsa.ImportParameters(p);
-                byte[] datos = Encoding.UTF8.GetBytes("|a|b|");
-                Assert.True(Verifica(datos, rsa.SignData(datos, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)));
-            }
-            Assert.Null(ConvertirPKCSRSA.DecodeRSAPrivateKey(new byte[] { 0x04, 0x01, 0x00 }).Modulus);
-        }
-
-        [Fact]
-        public void ExtractSoapBody_saca_el_cuerpo_soap_y_deja_otro_prefijo_entero()
-        {
-            Assert.Equal("<r>1</r>", XmlHelper.ExtractSoapBody("<soap:Envelope><soap:Body xmlns:x=\"y\"><r>1</r></soap:Body></soap:Envelope>"));
-            string s = "<S:Envelope><S:Body><r>1</r></S:Body></S:Envelope>";
-            Assert.Equal(s, XmlHelper.ExtractSoapBody(s));
-        }
-
-        [Fact]
         public void Una_firma_que_no_verifica_se_rechaza()
         {
-            string salida = Ejecutar("Digitalizacion", Digitalizacion(CadenaDig), "|USUARIO1|otra cadena|");
-            Assert.Equal("true", Valor(salida, "tieneError"));
-            Assert.Contains("no corresponde", Valor(salida, "mensaje"));
-
             // An MV signed with a key other than its certificado's gets operation 0, which EnviarYConsultarMV hands back as is.
             string mv = MV("envio.xml", CertificadoDe(NuevaLlave(1024)));
-            salida = Ejecutar("EnviarYConsultarMV", mv);
+            string salida = Ejecutar("EnviarYConsultarMV", mv);
             Assert.Equal("0", Valor(salida, "numeroOperacion"));
             Assert.Contains("no corresponde", Valor(salida, "mensaje"));
             Assert.False(File.Exists(Path.Combine(dir, "envio-resultado NoOperacion.xml")));

@@ -427,6 +427,7 @@ namespace GalriVia
         {
             // With accumulate true, the new pages are appended to the pages already prepared, so
             // several runs can share one preview.
+            RestoreFormat();
             mReport.Prepare(accumulate);
             mPrepared = true;
         }

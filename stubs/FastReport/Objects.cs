@@ -44,7 +44,6 @@ namespace FastReport
     {
         public float Left { get; set; }
         public float Top { get; set; }
-        public float Width { get; set; }
         public float Height { get; set; }
         public bool Visible { get; set; } = true;
 
@@ -61,7 +60,6 @@ namespace FastReport
             base.Read(item);
             Left = Number(item, "Left");
             Top = Number(item, "Top");
-            Width = Number(item, "Width");
             Height = Number(item, "Height");
             Visible = item.GetProp("Visible") != "false";
         }

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
@@ -14,10 +15,9 @@ using XmlDocument = FastReport.Utils.XmlDocument;
 
 namespace FastReport
 {
-    /// <summary>A printed text: its object's name, place (pixels at 96 dpi, in the page's printable area) and text.</summary>
+    /// <summary>A printed text: its place (pixels at 96 dpi, in the page's printable area) and text.</summary>
     public class PreparedObject
     {
-        public string Name { get; set; }
         public float Left { get; set; }
         public float Top { get; set; }
         public string Text { get; set; }
@@ -26,8 +26,6 @@ namespace FastReport
     public class PreparedPage
     {
         public List<PreparedObject> Objects { get; } = new List<PreparedObject>();
-
-        public string Text { get { return string.Join("\n", Objects.ConvertAll(o => o.Text)); } }
     }
 
     public partial class Report : Base
@@ -196,7 +194,7 @@ namespace FastReport
             foreach (Base b in band.Children) if (b is DataFooterBand) PrintBand((BandBase)b);
         }
 
-        /// <summary>A nested band gets the child rows of the relation from its master band's row; others all rows.</summary>
+        /// <summary>A nested band gets the child rows of the relation from its master band's row; others all rows, in the order added.</summary>
         private DataRow[] Rows(DataBand band, DataSourceBase ds)
         {
             for (Base p = band.Parent; p != null; p = p.Parent)
@@ -207,7 +205,7 @@ namespace FastReport
                 Relation r = Dictionary.Relations.Find(x => x.ParentDataSource == mds && x.ChildDataSource == ds);
                 if (r != null) return mds.CurrentRow.GetChildRows(r.DataRelation);
             }
-            return ds.Table.Select();
+            return ds.Table.Rows.Cast<DataRow>().ToArray();
         }
 
         private void PrintBand(BandBase band)
@@ -236,7 +234,7 @@ namespace FastReport
             {
                 if (objects[i].Visible && texts[i] != null)
                 {
-                    mPage.Objects.Add(new PreparedObject { Name = objects[i].Name, Left = band.Left + objects[i].Left, Top = mY + objects[i].Top, Text = texts[i] });
+                    mPage.Objects.Add(new PreparedObject { Left = band.Left + objects[i].Left, Top = mY + objects[i].Top, Text = texts[i] });
                 }
                 objects[i].OnAfterPrint();
             }
@@ -281,7 +279,6 @@ namespace FastReport
                     foreach (PreparedObject o in page.Objects)
                     {
                         w.WriteStartElement("Text");
-                        w.WriteAttributeString("Name", o.Name);
                         w.WriteAttributeString("Left", o.Left.ToString(CultureInfo.InvariantCulture));
                         w.WriteAttributeString("Top", o.Top.ToString(CultureInfo.InvariantCulture));
                         w.WriteAttributeString("Text", o.Text);
@@ -304,7 +301,7 @@ namespace FastReport
                 PreparedPage page = new PreparedPage();
                 foreach (XmlItem t in p.Items)
                 {
-                    page.Objects.Add(new PreparedObject { Name = t.GetProp("Name"), Left = Number(t, "Left"), Top = Number(t, "Top"), Text = t.GetProp("Text") });
+                    page.Objects.Add(new PreparedObject { Left = Number(t, "Left"), Top = Number(t, "Top"), Text = t.GetProp("Text") });
                 }
                 PreparedPages.Add(page);
             }

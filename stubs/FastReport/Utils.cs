@@ -1,4 +1,4 @@
-// Plain stand-in for FastReport.NET's utilities: the locale, the global settings, a small XML reader and the
+// Plain stand-in for FastReport.NET's utilities: the locale call, the global settings, a small XML reader and the
 // description of a registered object (an export in the preview's menus).
 using System;
 using System.Collections.Generic;
@@ -8,12 +8,9 @@ namespace FastReport.Utils
 {
     public static class Res
     {
-        /// <summary>The locale the windows are shown in, e.g. "es-CD" or "it".</summary>
-        public static string Locale { get; private set; }
-
+        /// <summary>Taken and not used: the stand-in's windows are in English.</summary>
         public static void LoadLocale(string locale)
         {
-            Locale = locale;
         }
     }
 

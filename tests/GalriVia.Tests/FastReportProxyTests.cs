@@ -103,13 +103,14 @@ namespace GalriVia.Tests
             p.FinishMetadata();
             // Masters differ only in their last key; so do their details.
             Func<string, string, string[]> row = (last, value) => keys.SelectMany(k => new[] { k, k == "K" + n ? last : "1" }).Concat(new[] { value == null ? "Name" : "Item", value }).ToArray();
-            Row(p, "M", row("1", null).Take(2 * n).Concat(new[] { "Name", "m1" }).ToArray());
             Row(p, "M", row("2", null).Take(2 * n).Concat(new[] { "Name", "m2" }).ToArray());
-            Row(p, "D", row("2", "b"));
-            Row(p, "D", row("1", "a"));
+            Row(p, "M", row("1", null).Take(2 * n).Concat(new[] { "Name", "m1" }).ToArray());
             Row(p, "D", row("2", "c"));
+            Row(p, "D", row("1", "a"));
+            Row(p, "D", row("2", "b"));
             p.LoadTemplateString(Frx(Band("BM", "M", Text("TM", "[M.Name]") + Band("BD", "D", Text("TD", "[D.Item]")))));
-            Assert.Equal("m1|a|m2|b|c", Printed(p));
+            // Masters print in the order they were added, each one's details in theirs.
+            Assert.Equal("m2|c|b|m1|a", Printed(p));
         }
 
         [Fact]
@@ -226,15 +227,17 @@ namespace GalriVia.Tests
         }
 
         [Fact]
-        public void AccumulatedPagesAreExportedAndLoadedAgain()
+        public void AccumulatedPagesKeepTheTemplateFormats_AndAreExportedAndLoadedAgain()
         {
             FastReportProxy p = Table("T", "S");
+            p.AddField("T", "D", FastReportProxy.TYPE_DATETIME);
             p.FinishMetadata();
-            p.LoadTemplateString(Frx(Band("B", "T", Text("S", "[T.S]"))));
-            Row(p, "T", "S", "primero");
+            p.LoadTemplateString(Frx(Band("B", "T", Text("S", "[T.S]") + Text("D", "[T.D]", "Format=\"Date\" Format.Format=\"dd/MM/yyyy\""))));
+            Action<string, string> fila = (texto, fecha) => { p.RowCreate("T"); p.RowSetString("S", texto); p.RowSetDateTime("D", fecha); p.RowFinish(); };
+            fila("primero", "20250304081500");
             p.Accumulate(false);
             p.DataClear();
-            Row(p, "T", "S", "segundo");
+            fila("segundo", "20250305000000");
             p.Accumulate(true);
             string f = Path.GetTempFileName();
             try
@@ -242,7 +245,7 @@ namespace GalriVia.Tests
                 p.ExportPrepared(f);
                 FastReportProxy q = new FastReportProxy();
                 q.LoadPrepared(f);
-                Assert.Equal("primero|segundo", Printed(q));
+                Assert.Equal("primero|04/03/2025|segundo|05/03/2025", Printed(q));
                 Assert.Contains("/Count 2", Pdf(q));
             }
             finally { File.Delete(f); }

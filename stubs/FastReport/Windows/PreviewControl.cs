@@ -4,7 +4,6 @@
 using System;
 using System.Drawing;
 using System.IO;
-using System.Net;
 using System.Windows.Forms;
 using FastReport.DevComponents.DotNetBar;
 using FastReport.Export;
@@ -48,7 +47,6 @@ namespace FastReport
             ButtonItem email = new ButtonItem("btnEmail", "Email");
             email.Tooltip = "Email";
             email.Image = Icono(Color.Goldenrod, true);
-            email.Click += Email_Click;
             ButtonItem prior = new ButtonItem("btnPrior", "<");
             prior.Click += (s, e) => { PageNo--; };
             ButtonItem next = new ButtonItem("btnNext", ">");
@@ -155,12 +153,6 @@ namespace FastReport
         private void Save_Click(object sender, EventArgs e)
         {
             ObjectInfo info = ((BaseItem)sender).Tag as ObjectInfo;
-            if (info != null && info.Object == typeof(FtpStorageClient))
-            {
-                string url = Pedir("FTP address (ftp://server/folder/report.pdf):");
-                if (!string.IsNullOrEmpty(url)) { new FtpStorageClient().SaveReport(Report, new PDFExport(), url); }
-                return;
-            }
             string ext = info == null ? "fpx" : info.Text.Split(',')[1].ToLower();
             using (SaveFileDialog sfd = new SaveFileDialog())
             {
@@ -174,42 +166,6 @@ namespace FastReport
                     exp.CurPage = PageNo;
                     exp.Export(Report, sfd.FileName);
                 }
-            }
-        }
-
-        /// <summary>Sends the report as PDF through the SMTP server of Config.EmailSettings.</summary>
-        private void Email_Click(object sender, EventArgs e)
-        {
-            EmailSettings cfg = Config.EmailSettings;
-            string to = Pedir("Send to:");
-            if (string.IsNullOrEmpty(to)) { return; }
-            MemoryStream pdf = new MemoryStream();
-            new PDFExport().Export(Report, pdf);
-            pdf.Position = 0;
-            using (System.Net.Mail.MailMessage msg = new System.Net.Mail.MailMessage(cfg.Address, to))
-            using (System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient(cfg.Host, cfg.Port))
-            {
-                msg.Body = cfg.MessageTemplate ?? "";
-                msg.Attachments.Add(new System.Net.Mail.Attachment(pdf, "report.pdf"));
-                smtp.EnableSsl = cfg.EnableSSL;
-                if (!string.IsNullOrEmpty(cfg.UserName)) { smtp.Credentials = new NetworkCredential(cfg.UserName, cfg.Password); }
-                smtp.Send(msg);
-            }
-        }
-
-        /// <summary>Asks for one line of text; null when cancelled.</summary>
-        private static string Pedir(string pregunta)
-        {
-            using (Form f = new Form())
-            {
-                TextBox txt = new TextBox { Dock = DockStyle.Top };
-                Button ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
-                f.Text = pregunta;
-                f.ClientSize = new Size(360, 60);
-                f.Controls.Add(txt);
-                f.Controls.Add(ok);
-                f.AcceptButton = ok;
-                return f.ShowDialog() == DialogResult.OK ? txt.Text : null;
             }
         }
 
@@ -249,17 +205,8 @@ namespace FastReport
         public PreviewControl Preview { get; private set; }
     }
 
-    /// <summary>Saves a report to an FTP server: the export's output is uploaded to the ftp:// address.</summary>
+    /// <summary>The FTP save item's type (its ObjectInfo names it); GalriVia hides that item, so it sends nothing.</summary>
     public class FtpStorageClient
     {
-        public void SaveReport(Report report, ExportBase export, string url)
-        {
-            MemoryStream data = new MemoryStream();
-            export.Export(report, data);
-            using (WebClient client = new WebClient())
-            {
-                client.UploadData(url, data.ToArray());
-            }
-        }
     }
 }

@@ -84,12 +84,12 @@ namespace BotVucem472.Tests
         }
 
         static void Factura(Empresa e, int unico, string factura, int? procesada = null) =>
-            Sql(e, "INSERT INTO GLO_REFERE_UNICO (UNICO, MOD, TIPO, SUBTIPO, FACTURA, ADICIONAL31, ADICIONAL38) VALUES (@p0, '1', '2', '3', @p1, '2024-03-05', @p2)",
-                unico, factura, (object)procesada ?? DBNull.Value);
+            Sql(e, "INSERT INTO GLO_REFERE_UNICO (UNICO, MOD, TIPO, SUBTIPO, FACTURA, ADICIONAL31, ADICIONAL38) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
+                unico, "1", "2", "3", factura, "2024-03-05", (object)procesada ?? DBNull.Value);
 
         static void Emisor(Empresa e, string cer, string key) =>
-            Sql(e, "INSERT INTO DatosEmisor (archivoCer, archivoKey, rutaArchivoKey, userCove) VALUES (@p0, @p1, 'secreto', 'PRUEBA010101AAA')",
-                System.Text.Encoding.UTF8.GetBytes(cer), System.Text.Encoding.UTF8.GetBytes(key));
+            Sql(e, "INSERT INTO DatosEmisor (archivoCer, archivoKey, rutaArchivoKey, userCove) VALUES (@p0, @p1, @p2, @p3)",
+                System.Text.Encoding.UTF8.GetBytes(cer), System.Text.Encoding.UTF8.GetBytes(key), "secreto", "PRUEBA010101AAA");
 
         /// <summary>A self-signed certificate and its private key, both PEM.</summary>
         static (string cer, string key) Certificado()
@@ -146,7 +146,7 @@ namespace BotVucem472.Tests
             {
                 for (int i = 0; i < 600 && !Directory.Exists(carpeta); i++) await Task.Delay(100);
                 Pdf(carpeta, "5-factura.pdf");
-                for (int i = 0; i < 1200 && Sql(empresa, "SELECT 1 FROM VUC_DIGITALIZACION WHERE ESTATUS = 'E'").Count == 0; i++) await Task.Delay(100);
+                for (int i = 0; i < 1200 && Sql(empresa, "SELECT 1 FROM VUC_DIGITALIZACION WHERE ESTATUS = @p0", "E").Count == 0; i++) await Task.Delay(100);
             }
             finally
             {
@@ -165,7 +165,7 @@ namespace BotVucem472.Tests
         public async Task CadaPasadaAvanzaRegistroOperacionYEDocument()
         {
             Factura(empresa, 1, "F/001");
-            Sql(empresa, "INSERT INTO VUC_DIGITALIZACION (UNICO, ESTATUS) VALUES (41, 'C'); INSERT INTO VUC_CATEGORIAS (Unico, Adicional41) VALUES (9, 'C')");
+            Sql(empresa, "INSERT INTO VUC_DIGITALIZACION (UNICO, ESTATUS) VALUES (@p0, @p1); INSERT INTO VUC_CATEGORIAS (Unico, Adicional41) VALUES (@p2, @p1)", 41, "C", 9);
 
             await Pasada(empresa);
             string carpeta = CarpetaFactura(empresa, "F001");
@@ -179,7 +179,7 @@ namespace BotVucem472.Tests
             Pdf(empresa.PathConsolid, "1-2-3.pdf");
             await Pasada(empresa);
 
-            var filas = Sql(empresa, "SELECT NOMBRE_ARCHIVO, TIPO_DOCTO_VUCEM, PEDIMENTO, MOD || TIPO || SUBTIPO || FACTURA, HASH, RUTA_BINARIO, UNICO, ESTATUS, NO_OPERACION, FECHA_TRANSMISION FROM VUC_DIGITALIZACION WHERE UNICO > 41 ORDER BY NOMBRE_ARCHIVO");
+            var filas = Sql(empresa, "SELECT NOMBRE_ARCHIVO, TIPO_DOCTO_VUCEM, PEDIMENTO, MOD || TIPO || SUBTIPO || FACTURA, HASH, RUTA_BINARIO, UNICO, ESTATUS, NO_OPERACION, FECHA_TRANSMISION FROM VUC_DIGITALIZACION WHERE UNICO > @p0 ORDER BY NOMBRE_ARCHIVO", 41);
             Assert.Equal(new[] { "a.pdf|5|2400123", "b.pdf||2400123", "c.pdf|7|", "d.pdf||" }, filas.Select(f => $"{f[0]}|{f[1]}|{f[2]}"));
             Assert.All(filas, f => Assert.Equal("123F001", f[3]));
             Assert.Equal(pdfs.Select(Hash), filas.Select(f => (string)f[4]));
@@ -187,7 +187,7 @@ namespace BotVucem472.Tests
             Assert.Equal(new[] { 42.0, 43, 44, 45 }, filas.Select(f => (double)f[6]).OrderBy(u => u));
             Assert.All(filas, f => { Assert.Equal("O", f[7]); Assert.NotEmpty((string)f[8]); Assert.NotNull(f[9]); });
 
-            var categorias = Sql(empresa, "SELECT Descripcion, Adicional22, Adicional25, Adicional26, Unico, Adicional41, Adicional23 FROM VUC_CATEGORIAS WHERE Unico > 9 ORDER BY Descripcion");
+            var categorias = Sql(empresa, "SELECT Descripcion, Adicional22, Adicional25, Adicional26, Unico, Adicional41, Adicional23 FROM VUC_CATEGORIAS WHERE Unico > @p0 ORDER BY Descripcion", 9);
             Assert.Equal(new[] { "consol.pdf|10", "e.pdf|" }, categorias.Select(f => $"{f[0]}|{f[1]}"));
             Assert.Equal(Hash(consolidado), categorias[0][2]);
             Assert.Equal(consolidado, categorias[0][3]);
@@ -195,8 +195,8 @@ namespace BotVucem472.Tests
             Assert.All(categorias, f => { Assert.Equal("O", f[5]); Assert.NotEmpty((string)f[6]); });
 
             await Pasada(empresa);
-            Assert.All(Sql(empresa, "SELECT ESTATUS, EDOCUMENT FROM VUC_DIGITALIZACION WHERE UNICO > 41"), f => { Assert.Equal("E", f[0]); Assert.StartsWith("0170", (string)f[1]); });
-            Assert.All(Sql(empresa, "SELECT Adicional41, Adicional24 FROM VUC_CATEGORIAS WHERE Unico > 9"), f => { Assert.Equal("E", f[0]); Assert.StartsWith("0170", (string)f[1]); });
+            Assert.All(Sql(empresa, "SELECT ESTATUS, EDOCUMENT FROM VUC_DIGITALIZACION WHERE UNICO > @p0", 41), f => { Assert.Equal("E", f[0]); Assert.StartsWith("0170", (string)f[1]); });
+            Assert.All(Sql(empresa, "SELECT Adicional41, Adicional24 FROM VUC_CATEGORIAS WHERE Unico > @p0", 9), f => { Assert.Equal("E", f[0]); Assert.StartsWith("0170", (string)f[1]); });
             Assert.Empty(Sql(empresa, "SELECT * FROM VUC_ERRORES"));
         }
 
@@ -206,7 +206,7 @@ namespace BotVucem472.Tests
             var otra = NuevaEmpresa("otra", true);
             Emisor(otra, Certificado().cer, Certificado().key);
             Factura(otra, 1, "F001");
-            Sql(otra, "INSERT INTO VUC_ERRORES (UNICO, TABLA) VALUES (7, 'X')");
+            Sql(otra, "INSERT INTO VUC_ERRORES (UNICO, TABLA) VALUES (@p0, @p1)", 7, "X");
             Pdf(CarpetaFactura(otra, "F001"), "5-a.pdf");
             Pdf(otra.PathConsolid, "10-b.pdf");
 
@@ -214,13 +214,13 @@ namespace BotVucem472.Tests
 
             Assert.Equal("F", Sql(otra, "SELECT ESTATUS FROM VUC_DIGITALIZACION").Single()[0]);
             Assert.Equal("F", Sql(otra, "SELECT Adicional41 FROM VUC_CATEGORIAS").Single()[0]);
-            var errores = Sql(otra, "SELECT TABLA, ADICIONAL5, ERRORES, UNICO FROM VUC_ERRORES WHERE UNICO > 7 ORDER BY UNICO");
+            var errores = Sql(otra, "SELECT TABLA, ADICIONAL5, ERRORES, UNICO FROM VUC_ERRORES WHERE UNICO > @p0 ORDER BY UNICO", 7);
             Assert.Equal(new[] { "VUC_DIGITALIZACION|1", "VUC_CATEGORIAS|1" }, errores.Select(f => $"{f[0]}|{f[1]}"));
             Assert.All(errores, f => Assert.Contains("firma", (string)f[2]));
             Assert.Equal(new[] { 8.0, 9 }, errores.Select(f => (double)f[3]));
 
             await Pasada(otra);
-            Assert.Equal(2, Sql(otra, "SELECT * FROM VUC_ERRORES WHERE UNICO > 7").Count);
+            Assert.Equal(2, Sql(otra, "SELECT * FROM VUC_ERRORES WHERE UNICO > @p0", 7).Count);
         }
 
         [Fact]
@@ -228,7 +228,7 @@ namespace BotVucem472.Tests
         {
             servidor.Dispose();
             Factura(empresa, 1, "F001");
-            Sql(empresa, "INSERT INTO VUC_DIGITALIZACION (UNICO, ESTATUS, RUTA_BINARIO) VALUES (1, 'R', @p0)", Pdf(dir, "x.pdf"));
+            Sql(empresa, "INSERT INTO VUC_DIGITALIZACION (UNICO, ESTATUS, RUTA_BINARIO) VALUES (@p0, @p1, @p2)", 1, "R", Pdf(dir, "x.pdf"));
             Pdf(CarpetaFactura(empresa, "F001"), "5-a.pdf");
             Pdf(empresa.PathConsolid, "10-b.pdf");
 
@@ -254,7 +254,7 @@ namespace BotVucem472.Tests
 
             Assert.Empty(Directory.GetDirectories(inactiva.PathRefere));
             Assert.Null(Sql(inactiva, "SELECT ADICIONAL37 FROM GLO_REFERE_UNICO").Single()[0]);
-            Assert.Equal("F002|b.pdf", Sql(empresa, "SELECT FACTURA || '|' || NOMBRE_ARCHIVO FROM VUC_DIGITALIZACION").Single()[0]);
+            Assert.Equal("F002|b.pdf", Sql(empresa, "SELECT FACTURA || @p0 || NOMBRE_ARCHIVO FROM VUC_DIGITALIZACION", "|").Single()[0]);
         }
     }
 }

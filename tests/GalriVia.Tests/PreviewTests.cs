@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using GalriVia;
+using WL;
 using Xunit;
 
 namespace GalriVia.Tests
@@ -22,7 +23,7 @@ namespace GalriVia.Tests
   <ReportPage Name=""Page1"">
     <DataBand Name=""Factura"" Height=""18.9"" DataSource=""Factura"">
       <TextObject Name=""Folio"" Width=""75.6"" Height=""18.9"" Text=""[Factura.Folio]""/>
-      <TextObject Name=""Fecha"" Left=""75.6"" Width=""113.4"" Height=""18.9"" Text=""[Factura.Fecha]""/>
+      <TextObject Name=""Fecha"" Left=""75.6"" Width=""113.4"" Height=""18.9"" Text=""[Factura.Fecha]"" Format=""Date"" Format.Format=""dd/MM/yyyy""/>
       <DataBand Name=""Partida"" Height=""18.9"" DataSource=""Partida"">
         <TextObject Name=""Producto"" Left=""37.8"" Width=""226.8"" Height=""18.9"" Text=""[Partida.Producto]""/>
         <TextObject Name=""Precio"" Left=""302.4"" Width=""94.5"" Height=""18.9"" Text=""[Partida.Precio]""/>
@@ -57,8 +58,12 @@ namespace GalriVia.Tests
             Fila(r, "Partida", 7, null, "Tornillo", 1.25);
             r.LoadTemplateString(Plantilla);
             r.AddEDI("EDI1", "Aduana");
-            r.OnEDIClick = id => mLlamadas.Add("EDI " + id);
-            r.OnSendReportClick = (file, name) => mLlamadas.Add(name + " " + File.Exists(file) + " " + File.ReadAllText(file).Substring(0, 5));
+            // As a WinDev program does, through 001_WL's delegates: their procedures get GalriVia's arguments.
+            r.OnEDIClick = (MenuSelected)new CWLDelegate_void_MenuSelected_string { Procedure = p => mLlamadas.Add("EDI " + p[0]) }.GetDelegate();
+            r.OnSendReportClick = (SendReport)new CWLDelegate_void_SendReport_string_string
+            {
+                Procedure = p => mLlamadas.Add(p[1] + " " + File.Exists((string)p[0]) + " " + File.ReadAllText((string)p[0]).Substring(0, 5))
+            }.GetDelegate();
             r.SetTabularExportTemporaryFile(tabular);
             r.SetExportFileName("Facturas");
             return r;
@@ -180,12 +185,19 @@ namespace GalriVia.Tests
         }
 
         [Fact]
-        public void Design_OpensTheDesignerWindow_AndCloses()
+        public void Design_RestoresTheFormats_AndShowsTheReportObjects()
         {
             FastReportProxy r = Reporte(null);
-            string titulo = null;
-            Conducir(r.Design, f => f.Text.StartsWith("Designer"), form => { titulo = form.Text; });
-            Assert.NotNull(titulo);
+            string[] nodos = null;
+            Conducir(r.Design, f => f.Text.StartsWith("Designer"), form => { nodos = Nodos(((TreeView)form.Controls[0]).Nodes).ToArray(); });
+            Assert.Equal(1, r.GetTotalRestored());
+            Assert.Equal(new[] { "Page1 (ReportPage)", "Factura (DataBand)", "Folio (TextObject)", "Fecha (TextObject)",
+                "Partida (DataBand)", "Producto (TextObject)", "Precio (TextObject)" }, nodos);
+        }
+
+        private static IEnumerable<string> Nodos(TreeNodeCollection nodos)
+        {
+            return nodos.Cast<TreeNode>().SelectMany(n => new[] { n.Text }.Concat(Nodos(n.Nodes)));
         }
     }
 }

@@ -408,7 +408,9 @@ namespace GalriVia
             // without preparing the report again.
             if (mPrepared)
             {
-                mReport.FinishReport += mReport_StartReport;
+                // ShowPrepared doesn't run the report, so FinishReport doesn't fire: its handlers run here.
+                if (mTabularExportTemporaryFile != null) { FinishTabularExport(); }
+                mReport_StartReport(mReport, EventArgs.Empty);
                 mReport.ShowPrepared(true);
             }
             else
@@ -457,7 +459,10 @@ namespace GalriVia
             // The name keeps the temp file's own path and adds the export name, with the extension
             // appended later. For example, "tmpA1.tmp" with the default name becomes
             // "tmpA1.tmp.Reporte.pdf".
-            string file = System.IO.Path.GetTempFileName() + "." + mReportExportName + ".";
+            string file = System.IO.Path.GetTempFileName();
+            // Only the name is kept: the empty file GetTempFileName made is deleted.
+            File.Delete(file);
+            file = file + "." + mReportExportName + ".";
             string nombre = mReportExportName + ".";
             string ext = "";
             // This is a reference comparison with a string literal. It matches only because
@@ -512,6 +517,7 @@ namespace GalriVia
                 catch (Exception ex)
                 {
                     System.Windows.Forms.MessageBox.Show(ex.Message);
+                    return;
                 }
             }
             // The callback runs only when the export actually produced a file. A failed export
@@ -557,6 +563,8 @@ namespace GalriVia
          */
         private void mReport_StartReport(object sender, EventArgs e)
         {
+            // Each Preview subscribes again, so the handler serves one run only.
+            mReport.FinishReport -= mReport_StartReport;
             // FinishReport fires before the preview window and its toolbar exist. A background
             // thread therefore waits for them instead of blocking the thread that builds the
             // report.
@@ -697,7 +705,7 @@ namespace GalriVia
             mPictureColumns.Clear();
             if (mTabularExport != null)
             {
-                mTabularExport = null;
+                mTabularExport = new TabularExport();
             }
             // The temporary Excel file is deleted with the report. A later Preview gets no tabular
             // button until a new file is set.
@@ -740,7 +748,7 @@ namespace GalriVia
                         {
                         case "Number":
                             FastReport.Format.NumberFormat numberFormat = new FastReport.Format.NumberFormat();
-                            numberFormat.UseLocale = item.GetProp("Format.UseLocale").Equals("true");
+                            numberFormat.UseLocale = !item.GetProp("Format.UseLocale").Equals("false");
                             // When UseLocale is false, the numeric properties must be present in
                             // the XML, because int.Parse throws on a missing or non-numeric value.
                             if (!numberFormat.UseLocale)
@@ -759,7 +767,7 @@ namespace GalriVia
                             break;
                         case "Currency":
                             FastReport.Format.CurrencyFormat currencyFormat = new FastReport.Format.CurrencyFormat();
-                            currencyFormat.UseLocale = item.GetProp("Format.UseLocale").Equals("true");
+                            currencyFormat.UseLocale = !item.GetProp("Format.UseLocale").Equals("false");
                             if (!currencyFormat.UseLocale)
                             {
                                 currencyFormat.DecimalDigits = int.Parse(item.GetProp("Format.DecimalDigits"));
@@ -783,7 +791,7 @@ namespace GalriVia
                             break;
                         case "Percent":
                             FastReport.Format.PercentFormat percentFormat = new FastReport.Format.PercentFormat();
-                            percentFormat.UseLocale = item.GetProp("Format.UseLocale").Equals("true");
+                            percentFormat.UseLocale = !item.GetProp("Format.UseLocale").Equals("false");
                             if (!percentFormat.UseLocale)
                             {
                                 percentFormat.DecimalDigits = int.Parse(item.GetProp("Format.DecimalDigits"));
@@ -877,7 +885,7 @@ namespace GalriVia
                     if (obj.GetType() == typeof(PictureObject))
                     {
                         PictureObject pObj = (PictureObject)obj;
-                        if (pObj.DataColumn != null && pObj.DataColumn != string.Empty)
+                        if (pObj.DataColumn != null && pObj.DataColumn != string.Empty && !mPictureObjects.Contains(pObj))
                         {
                             pObj.BeforePrint += po_BeforePrint;
                             pObj.AfterPrint += po_AfterPrint;

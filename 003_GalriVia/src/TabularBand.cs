@@ -97,16 +97,16 @@ namespace GalriVia
                     mParent.Print(output, -1);
                 }
 
+                // The padding fills from the parent's columns to this band's start.
+                output.PrintPadding(mPadding);
             }
-
-            output.PrintPadding(mPadding);
 
             foreach (TextObject e in mElements)
             {
                 output.Print(e);
             }
 
-            return mStartPosition + mPadding + mElements.Count;
+            return mStartPosition + mElements.Count;
         }
     }
 }

@@ -64,9 +64,9 @@ namespace GalriVia
             }
             else if (obj.GetType() == typeof(Double))
             {
-                // Written through the default number format; only exact Double and int types
-                // become numbers, other numeric types fall through to text.
-                mWorksheet.Num(reformattedValue.Substring(1), 0);                
+                // Written through the default number format, with the invariant decimal point; only
+                // exact Double and int types become numbers, other numeric types fall through to text.
+                mWorksheet.Num(((Double)obj).ToString(System.Globalization.CultureInfo.InvariantCulture), 0);
             }
             else if (obj.GetType() == typeof(int))
             {

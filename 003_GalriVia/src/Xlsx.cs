@@ -12,9 +12,11 @@ namespace GalriVia{
 
 		public XlsxWorkbook(string filename, string author, bool compact){
 			mXlsx = filename;
-			mTempDir = System.IO.Path.GetTempFileName() + "_XLSX";
-			// The native workbook is built under a scratch directory named after a new temp file;
-			// the .xlsx itself is only written by Finish.
+			mTempDir = System.IO.Path.GetTempFileName();
+			// The native workbook is built under a scratch directory named after a new temp file,
+			// which is deleted; the .xlsx itself is only written by Finish.
+			System.IO.File.Delete(mTempDir);
+			mTempDir = mTempDir + "_XLSX";
 			mWorkbook = Xlsx.workbook_new(mTempDir, author, compact?(byte)1:(byte)0);
 			mFormats = new Dictionary<string,uint>();
 		}

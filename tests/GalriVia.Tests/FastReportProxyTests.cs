@@ -207,10 +207,10 @@ namespace GalriVia.Tests
                 Text("B", "[T.D]", "Format=\"Date\" Format.Format=\"dd/MM/yyyy\"") +
                 Text("C", "[T.N]", "Format=\"Currency\" " + number + " Format.CurrencySymbol=\"$\" Format.PositivePattern=\"0\"") +
                 Text("D", "[T.N]", Custom("0")) +
-                Text("E", "[T.N]", "Format=\"Percent\" Format.UseLocale=\"true\"") +
+                Text("E", "[T.N]", "Format=\"Percent\"") +
                 Text("F", "x", "Format=\"Boolean\" Format.TrueText=\"Si\" Format.FalseText=\"No\"") +
                 Text("G", "[T.D]", "Format=\"Time\" Format.Format=\"HH:mm\"") +
-                Text("H", "[T.N]", "Format=\"General\"") + Text("A", "[T.N]", Custom("0"))));
+                Text("H", "[T.N]", "Format=\"General\"") + Text("I", "[T.N]", "Format=\"Number\"") + Text("A", "[T.N]", Custom("0"))));
             string f = Path.GetTempFileName();
             try
             {
@@ -218,12 +218,13 @@ namespace GalriVia.Tests
                 if (fromFile) { p.LoadTemplate(f); } else { p.LoadTemplateString(frx); }
             }
             finally { File.Delete(f); }
-            Assert.Equal("A = Number, B = Date, C = Currency, D = Custom, E = Percent, F = Boolean, G = Time", p.GetFormatSaved());
+            // E and I leave out Format.UseLocale, as a template does for the locale's own format.
+            Assert.Equal("A = Number, B = Date, C = Currency, D = Custom, E = Percent, F = Boolean, G = Time, I = Number", p.GetFormatSaved());
             Assert.Equal(0, p.GetTotalRestored());
             string printed = Printed(p);
-            Assert.Equal(8, p.GetTotalRestored());
+            Assert.Equal(9, p.GetTotalRestored());
             Assert.StartsWith("1.234,5|31/01/2024|$1.234,5|1235|", printed);
-            Assert.EndsWith("|x|08:00|1234.5|1.234,5", printed);
+            Assert.EndsWith("|x|08:00|1234.5|" + 1234.5.ToString("N") + "|1.234,5", printed);
         }
 
         [Fact]
@@ -260,7 +261,7 @@ namespace GalriVia.Tests
         }
 
         [Fact]
-        public void CloseDropsTheDataAndTheTabularFile()
+        public void CloseDropsTheDataAndTheTabularFile_AndATemplateLoadsAgain()
         {
             FastReportProxy p = Table("T", "S");
             string f = Path.GetTempFileName();
@@ -268,6 +269,8 @@ namespace GalriVia.Tests
             p.Close();
             Assert.False(File.Exists(f));
             Assert.False(p.RowCreate("T"));
+            p.LoadTemplateString(Frx(Band("B", "T", Text("S", "[T.S]", Custom("0")))));
+            Assert.Equal("S = Custom", p.GetFormatSaved());
         }
     }
 }

@@ -169,7 +169,64 @@ namespace GalriVia.Tests
             Assert.Equal(3, filas.Count);
         }
 
-        /// <summary>The first sheet's rows, each cell as "s:text" or "n:number".</summary>
+        [Fact]
+        public void Preview_TabularFile_ASiblingBandContinuesTheRowAtItsColumn_NumbersInvariant()
+        {
+            string tabular = Path.GetTempFileName() + ".xlsx";
+            FastReportProxy r = new FastReportProxy();
+            foreach (string tabla in new[] { "Factura", "Partida", "Pago" })
+            {
+                r.AddTable(tabla);
+                r.AddField(tabla, "Folio", FastReportProxy.TYPE_INTEGER);
+                r.AddField(tabla, "Fecha", FastReportProxy.TYPE_DATETIME);
+                r.AddField(tabla, "Producto", FastReportProxy.TYPE_TEXT);
+                r.AddField(tabla, "Precio", FastReportProxy.TYPE_DECIMAL);
+            }
+            r.AddRelation1M("FacturaPartida", "Factura", "Folio", "Partida", "Folio");
+            r.AddRelation1M("FacturaPago", "Factura", "Folio", "Pago", "Folio");
+            r.FinishMetadata();
+            Fila(r, "Factura", 7, "20240115093000", null, 0);
+            Fila(r, "Partida", 7, null, "Lamina", 450.5);
+            Fila(r, "Pago", 7, null, "Efectivo", 100);
+            Fila(r, "Pago", 7, null, "Tarjeta", 351.75);
+            r.LoadTemplateString(Plantilla.Replace("</DataBand>\n    </DataBand>", "</DataBand>\n      <DataBand Name=\"Pago\" DataSource=\"Pago\">" +
+                "<TextObject Name=\"Forma\" Text=\"[Pago.Producto]\"/><TextObject Name=\"Importe\" Text=\"[Pago.Precio]\"/></DataBand>\n    </DataBand>"));
+            r.SetTabularExportTemporaryFile(tabular);
+            System.Globalization.CultureInfo cultura = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("es-ES");
+            try { Conducir(r.Preview, ConEnviar, form => { }); }
+            finally { Thread.CurrentThread.CurrentCulture = cultura; }
+
+            List<string[]> filas = LeerHoja(tabular);
+            File.Delete(tabular);
+            Assert.Equal(new[] { "s:Folio", "s:Fecha", "s:Producto", "s:Precio", "s:Forma", "s:Importe" }, filas[0]);
+            // Pago's first row goes on Partida's; its next one repeats the invoice, with Partida's columns blank.
+            Assert.Equal(new[] { "n:7", "n:45306", "s:Lamina", "n:450.5", "s:Efectivo", "n:100" }, filas[1]);
+            Assert.Equal(new[] { "n:7", "n:45306", "", "", "s:Tarjeta", "n:351.75" }, filas[2]);
+            Assert.Equal(3, filas.Count);
+        }
+
+        [Fact]
+        public void Preview_AgainAndAfterAccumulate_AddsEachMenuOnce()
+        {
+            FastReportProxy r = Reporte(null);
+            Action mirar = () =>
+            {
+                int vistas = 0;
+                string[] barra = null;
+                // The window is read a while after Enviar shows, so a second toolbar change would be seen.
+                Conducir(r.Preview, form => ConEnviar(form) && ++vistas > 10, form => { barra = Textos(Strip(form).Items); });
+                Assert.Equal(new[] { "Save", "Enviar", "EDI" }, barra.Take(3));
+                Assert.Single(barra, "Enviar");
+                Assert.Single(barra, "EDI");
+            };
+            Conducir(r.Preview, ConEnviar, form => { });
+            mirar();
+            r.Accumulate(false);
+            mirar();
+        }
+
+        /// <summary>The first sheet's rows, each cell as "s:text" or "n:number", a blank cell (not written) as "".</summary>
         private static List<string[]> LeerHoja(string xlsx)
         {
             string hoja, textos;
@@ -180,8 +237,15 @@ namespace GalriVia.Tests
             }
             string[] compartidos = Regex.Matches(textos, "<t[^>]*>(.*?)</t>").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
             return Regex.Matches(hoja, "<row[^>]*>(.*?)</row>").Cast<Match>().Select(row =>
-                Regex.Matches(row.Groups[1].Value, "<c ([^>]*)>(?:<v>(.*?)</v>)?</c>").Cast<Match>().Select(c =>
-                    c.Groups[1].Value.Contains("t=\"s\"") ? "s:" + compartidos[int.Parse(c.Groups[2].Value)] : "n:" + c.Groups[2].Value).ToArray()).ToList();
+            {
+                List<string> celdas = new List<string>();
+                foreach (Match c in Regex.Matches(row.Groups[1].Value, "<c r=\"([A-Z])\\d+\"([^>]*)>(?:<v>(.*?)</v>)?</c>"))
+                {
+                    while (celdas.Count < c.Groups[1].Value[0] - 'A') { celdas.Add(""); }
+                    celdas.Add(c.Groups[2].Value.Contains("t=\"s\"") ? "s:" + compartidos[int.Parse(c.Groups[3].Value)] : "n:" + c.Groups[3].Value);
+                }
+                return celdas.ToArray();
+            }).ToList();
         }
 
         [Fact]

@@ -25,9 +25,8 @@ namespace FastReport
         /// <summary>Shows the prepared pages, preparing them first when there are none.</summary>
         public void ShowPrepared(bool modal)
         {
-            // The pages come from an earlier run; FinishReport still fires, as that run's end, before the window opens.
+            // The pages come from an earlier run, which already fired FinishReport.
             if (PreparedPages.Count == 0) { Prepare(); }
-            else { OnFinishReport(); }
             Mostrar(modal);
         }
 

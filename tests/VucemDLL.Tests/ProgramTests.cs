@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -61,6 +62,27 @@ namespace VucemDLL.Tests
             string salida = Ejecutar("Cove", entrada);
             Assert.Equal("1", Valor(salida, "numeroDeOperacion"));
             AssertFirmado(entrada, "|TOCE.IMP|2025-01-15|Proveedor SA||");
+        }
+
+        [Fact]
+        public void Cove_firma_el_texto_de_los_datos_no_su_forma_escapada()
+        {
+            string entrada = Cove("Hijos &amp; Cía &lt;SA&gt;");
+            Assert.Equal("1", Valor(Ejecutar("Cove", entrada), "numeroDeOperacion"));
+            AssertFirmado(entrada, "|TOCE.IMP|2025-01-15|Hijos & Cía <SA>||");
+        }
+
+        [Fact]
+        public void Cove_envia_en_utf8_desde_un_equipo_sin_locale_utf8()
+        {
+            // Under LC_ALL=C Mono's Encoding.Default is ASCII: the body must still carry the ñ its firma covers.
+            string entrada = Cove("Muñoz SA");
+            string salida = Path.Combine(dir, "c.out");
+            var p = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VucemDLL.exe")}\" Cove \"{salida}\" \"{entrada}\" {Llave64()}") { UseShellExecute = false };
+            p.EnvironmentVariables["LC_ALL"] = "C";
+            using (var proceso = Process.Start(p)) proceso.WaitForExit();
+            Assert.Equal("La solicitud de COVE se recibió.", Valor(File.ReadAllText(salida), "mensajeInformativo"));
+            AssertFirmado(entrada, "|TOCE.IMP|2025-01-15|Muñoz SA||");
         }
 
         [Fact]
@@ -214,11 +236,13 @@ namespace VucemDLL.Tests
         string Ejecutar(string comando, string entrada, params string[] cadena)
         {
             string salida = Path.Combine(dir, comando + ".out");
-            string llave = Convert.ToBase64String(Encoding.UTF8.GetBytes(Pem(Par.Private)));
+            string llave = Llave64();
             MethodInfo main = typeof(Llave).Assembly.GetType("VucemDLL.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
             ((Task)main.Invoke(null, new object[] { new[] { comando, salida, entrada, llave }.Concat(cadena).ToArray() })).GetAwaiter().GetResult();
             return File.ReadAllText(salida);
         }
+
+        static string Llave64() => Convert.ToBase64String(Encoding.UTF8.GetBytes(Pem(Par.Private)));
 
         string Archivo(string nombre, string texto)
         {
@@ -230,8 +254,8 @@ namespace VucemDLL.Tests
         static string FirmaE(string p, string cadena, string certificado = null) =>
             $"<{p}firmaElectronica><{p}certificado>{certificado ?? Certificado}</{p}certificado><{p}cadenaOriginal>{cadena}</{p}cadenaOriginal><{p}firma/></{p}firmaElectronica>";
 
-        string Cove() => Archivo("cove.xml", S + Oxml + Wsse + "<oxml:solicitarRecibirCoveServicio><oxml:comprobantes><oxml:tipoOperacion>TOCE.IMP</oxml:tipoOperacion>"
-            + "<oxml:fechaExpedicion>2025-01-15</oxml:fechaExpedicion><oxml:emisor><oxml:nombre>Proveedor SA</oxml:nombre><oxml:domicilio/></oxml:emisor>"
+        string Cove(string nombre = "Proveedor SA") => Archivo("cove.xml", S + Oxml + Wsse + "<oxml:solicitarRecibirCoveServicio><oxml:comprobantes><oxml:tipoOperacion>TOCE.IMP</oxml:tipoOperacion>"
+            + $"<oxml:fechaExpedicion>2025-01-15</oxml:fechaExpedicion><oxml:emisor><oxml:nombre>{nombre}</oxml:nombre><oxml:domicilio/></oxml:emisor>"
             + FirmaE("oxml:", "") + "</oxml:comprobantes></oxml:solicitarRecibirCoveServicio>" + Fin);
 
         string Digitalizacion(string cadena) => Archivo("digitalizacion.xml", S + Dig + Wsse + "<dig:registroDigitalizarDocumentoServiceRequest>"

@@ -48,9 +48,9 @@ namespace VucemDLL.Services
             string rutaXSD = Path.Combine(baseDir, "vucem.xslt");
             transform.Load(rutaXSD); //Carga el xslt
             var writer = new System.IO.StringWriter(); //Objeto
-            var resultadoXml = new System.Xml.XmlTextWriter(writer); //Objeto
-            // The transform output is the original string, not XML, so it is written to a
-            // StringWriter and read back as text.
+            var resultadoXml = System.Xml.XmlWriter.Create(writer, transform.OutputSettings); //Objeto
+            // The transform output is the original string, not XML: the stylesheet's text output
+            // settings write it unescaped to a StringWriter, read back as text.
             transform.Transform(doc, null, resultadoXml); //Realiza la transformación
          
 
@@ -135,7 +135,7 @@ namespace VucemDLL.Services
 
             // Aquí extraes el XML de "<soap:Envelope>..." hasta el final
 
-            return ExtraerXmlDeMime(rawResponse);
+            return ExtraerXmlDeMime(rawResponse) ?? rawResponse;
         }
         /// <summary>
         /// Cuts from the first "&lt;?xml" through the first "&lt;/S:Envelope&gt;", dropping MIME
@@ -608,6 +608,11 @@ public string FirmarXML(string rutaXML) {
                 /*==================== ESTE BLOQUE ES HASTA AQUI ===========================*/
 
                 rawResponse2 =  ExtraerXmlDeMime(rawResponse);
+                // With no envelope to cut out, the raw text (HTTP error or exception message) is returned.
+                if (string.IsNullOrEmpty(rawResponse2) && rawResponse != "")
+                {
+                    return rawResponse;
+                }
         }
         
             try{

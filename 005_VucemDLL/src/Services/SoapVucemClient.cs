@@ -27,9 +27,9 @@ namespace VucemDLL.Services
                 // to VucemService as a failed response.
                 httpClient.Timeout = TimeSpan.FromSeconds(120);
 
-                // Encoding.Default is the machine's ANSI code page. The file text is re-encoded
-                // with it, so non-ASCII content depends on the host settings.
-                var content = new StringContent(xmlContent, Encoding.Default, "text/xml");
+                // Sent as UTF-8, the encoding the file is read in and XML's default, whatever the
+                // machine's ANSI code page.
+                var content = new StringContent(xmlContent, Encoding.UTF8, "text/xml");
 
                 if (!string.IsNullOrEmpty(soapAction))
                 {

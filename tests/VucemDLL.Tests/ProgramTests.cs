@@ -184,8 +184,8 @@ namespace VucemDLL.Tests
         [Fact]
         public void PruebaDescargaPDF_escribe_su_resultado()
         {
-            // Its request is a fixed Windows file, not here: the error carries no envelope, so the result is empty.
-            Assert.Equal("", Ejecutar("PruebaDescargaPDF", "no se usa"));
+            // Its request is a fixed Windows file, not here: the error carries no envelope and is written as it is.
+            Assert.Contains("Prueba1.xml", Ejecutar("PruebaDescargaPDF", "no se usa"));
         }
 
         // ---- the rules the commands rest on ----
@@ -213,12 +213,12 @@ namespace VucemDLL.Tests
         }
 
         [Fact]
-        public void Una_respuesta_sin_sobre_se_escribe_tal_cual_o_vacia()
+        public void Una_respuesta_sin_sobre_se_escribe_tal_cual()
         {
             Assert.StartsWith("Error SOAP InternalServerError: Solicitud no válida", Ejecutar("ConsultaMV", Archivo("sinsobre.xml", "<consulta/>")));
             string entrada = ConsultaDigitalizacion("1");
             servidor.Stop();
-            Assert.Equal("", Ejecutar("ConsultaDigitalizacion", entrada));
+            Assert.NotEqual("", Ejecutar("ConsultaDigitalizacion", entrada));
         }
 
         [Fact]

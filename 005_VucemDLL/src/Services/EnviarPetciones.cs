@@ -69,9 +69,9 @@ namespace VucemDLL.Services
             }
 
 
-            // Returns null when the reply has no XML declaration or no closing envelope, as in a
-            // plain error message.
-            return ExtraerXmlDeMime(resultado);
+            // A reply with no XML declaration or no closing envelope, as a plain error message, is
+            // returned as it is.
+            return ExtraerXmlDeMime(resultado) ?? resultado;
         }
 
         private string ExtraerXmlDeMime(string rawResponse)

@@ -216,7 +216,7 @@ namespace VucemDLL.Services
             rawResponse = response.MensajeError;
         }
 
-        return ExtraerXmlDeMime(rawResponse);
+        return ExtraerXmlDeMime(rawResponse) ?? rawResponse;
     }
 
 

@@ -172,11 +172,15 @@ public class CargaBomsTests : IDisposable
             {
                 new[] { "Modelo", "Componente", "Fecha Inicial", "Fecha Final", "Cantidad", "Merma", "Desperdicio" },
                 new[] { "A", "B", "01/01/2025", "12/31/2025", "4", "", "" },
-                new[] { "A", "D", "'01/01/2025", "12/31/2025", "2.5", "0.1", "" }
+                new[] { "A", "D", "'01/01/2025", "12/31/2025", "2.5", "0.1", "" },
+                new[] { "B", "D", "", "", "3", "", "" }
             };
             for (int f = 0; f < filas.Length; f++)
                 for (int c = 0; c < filas[f].Length; c++)
                     hoja.Cell(f + 1, c + 1).SetValue(filas[f][c]);
+            // The last row's dates are real date cells.
+            hoja.Cell(4, 3).SetValue(Inicio);
+            hoja.Cell(4, 4).SetValue(Fin);
             libro.SaveAs(ruta);
         }
 
@@ -185,11 +189,12 @@ public class CargaBomsTests : IDisposable
             resultado = await new BomServices(context).ImportarDesdeExcelAsync(ruta);
 
         Assert.Empty(resultado.Errores);
-        Assert.Equal((1, 1, 0), (resultado.Agregados, resultado.Actualizados, resultado.SinCambios));
+        Assert.Equal((2, 1, 0), (resultado.Agregados, resultado.Actualizados, resultado.SinCambios));
         var boms = Boms();
-        Assert.Equal(new[] { 3, 4 }, boms.Select(x => x.Unico));
+        Assert.Equal(new[] { 3, 4, 5 }, boms.Select(x => x.Unico));
         Assert.Equal(4.0, boms[0].Cantidad);
         Assert.Equal(("D", 2.5, 0.1, Inicio), (boms[1].CodCom, boms[1].Cantidad, boms[1].FactorMerma, boms[1].InicioSqlDateHandle));
+        Assert.Equal(("B", 3.0, Inicio, Fin), (boms[2].CodPar, boms[2].Cantidad, boms[2].InicioSqlDateHandle, boms[2].FinSqlDateHandle));
     }
 
     [Fact]

@@ -49,8 +49,8 @@ namespace CargaBoms.Services
                 ValidarYAgregarFila(resultado, filasValidas, rowNumber,
                  row.Cell(1).GetString().Trim(),
                  row.Cell(2).GetString().Trim(),
-                 row.Cell(3).GetString().Trim(),
-                 row.Cell(4).GetString().Trim(),
+                 row.Cell(3).DataType == XLDataType.DateTime ? row.Cell(3).GetDateTime().ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) : row.Cell(3).GetString().Trim(),
+                 row.Cell(4).DataType == XLDataType.DateTime ? row.Cell(4).GetDateTime().ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) : row.Cell(4).GetString().Trim(),
                  row.Cell(5).GetString().Trim(),
                  row.Cell(6).GetString().Trim(),
                  row.Cell(7).GetString().Trim());

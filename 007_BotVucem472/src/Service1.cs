@@ -113,7 +113,7 @@ namespace Bot_Vucem_472
             }
             catch (Exception ex)
             {
-
+                _logManager.WriteLog("Error al desencriptar INI: " + ex.Message, true);
             }
 
             // 4) Defines cómo leer el ini
@@ -130,7 +130,17 @@ namespace Bot_Vucem_472
                         while (!token.IsCancellationRequested)
                         {
                             _logManager.WriteLog("Recorriendo Mempresas", false);
-                            await worker.RecorrerEmpresas(config);
+                            // A failing pass is logged and the next one starts after the wait.
+                            try
+                            {
+                                await worker.RecorrerEmpresas(config);
+                            }
+                            catch (Exception ex)
+                            {
+                                _logManager.WriteLog("Error en ReadIni: " + ex.Message, true);
+                                _logManager.WriteLog("InnerException: " + (ex.InnerException != null ? ex.InnerException.Message : "N/A"), true);
+                                _logManager.WriteLog("StackTrace: " + ex.StackTrace, true);
+                            }
 
 
                             // OY1⁄20 Solo espera si seguimos vivos
@@ -143,12 +153,6 @@ namespace Bot_Vucem_472
                     {
                        _logManager.WriteLog("Operación cancelada.", true);
                     }
-                    catch (Exception ex)
-                    {
-                       _logManager.WriteLog("Error en ReadIni: " + ex.Message, true);
-                        _logManager.WriteLog("InnerException: " + (ex.InnerException != null ? ex.InnerException.Message : "N/A"), true);
-                        _logManager.WriteLog("StackTrace: " + ex.StackTrace, true);
-                }
             }
         }
         /// <summary>

@@ -47,7 +47,7 @@ namespace Bot_Vucem_472
             {
                 if (empresa.Activo)
                 {
-                    var db = ConectarBaseDatos(config, empresa);
+                    using var db = ConectarBaseDatos(config, empresa);
                     gloUnicoRefereService = new GloUnicoRefereService(db);
                     vucDigitalizacionService = new VucDigitalizacionService(db);
                     vucCategoriasService = new VucCategoriasService(db);
@@ -203,7 +203,24 @@ namespace Bot_Vucem_472
                     if (registro.Adicional23 == "" || registro.Adicional23 == null)
                     {
 
-                        string xml = await CrearXMLOperacion(db, registro, datosEmisor, empresa);
+                        string xml;
+                        try
+                        {
+                            xml = await CrearXMLOperacion(db, registro, datosEmisor, empresa);
+                        }
+                        catch (IOException ex)
+                        {
+                            VUC_ERRORES vUC_ERRORES = new VUC_ERRORES()
+                            {
+                                ADICIONAL5 = int.Parse(registro.Unico.ToString()),
+                                TABLA = "VUC_CATEGORIAS",
+                                ERRORES = ex.Message
+                            };
+                            await vucErrores.AddAsync(vUC_ERRORES);
+                            registro.Adicional41 = "F";
+                            await vucCategoriasService.UpdateAsync(registro);
+                            continue;
+                        }
                         // The registration URL states port 443 explicitly and the query URL does
                         // not. Both point to the same host.
                         await EnviarVucem(xml, "https://www.ventanillaunica.gob.mx:443/ventanilla/DigitalizarDocumentoService", "Digitalizacion", registro);
@@ -351,8 +368,8 @@ namespace Bot_Vucem_472
 
             var archivoCompleto = registro.Adicional26;
             // The whole PDF is loaded into memory and Base64-encoded, which makes it about 4/3 of
-            // its size in the request. A missing file at Adicional26 throws and ends the rest of
-            // the run.
+            // its size in the request. A missing file at Adicional26 throws, and the callers record
+            // it in VUC_ERRORES.
             byte[] archivoBytes = File.ReadAllBytes(archivoCompleto);
             string archivoBase64 = Convert.ToBase64String(archivoBytes);
 
@@ -469,7 +486,24 @@ namespace Bot_Vucem_472
                     if (registro.NO_OPERACION == "" || registro.NO_OPERACION == null)
                     {
                         crearXML = new CrearXML();
-                        string xml = await crearXML.Valor(db, registro, datosEmisor, empresa);
+                        string xml;
+                        try
+                        {
+                            xml = await crearXML.Valor(db, registro, datosEmisor, empresa);
+                        }
+                        catch (IOException ex)
+                        {
+                            VUC_ERRORES vUC_ERRORES = new VUC_ERRORES()
+                            {
+                                ADICIONAL5 = int.Parse(registro.UNICO.ToString()),
+                                TABLA = "VUC_DIGITALIZACION",
+                                ERRORES = ex.Message
+                            };
+                            await vucErrores.AddAsync(vUC_ERRORES);
+                            registro.ESTATUS = "F";
+                            await vucDigitalizacionService.UpdateAsync(registro);
+                            continue;
+                        }
                         await EnviarVucem(xml, "https://www.ventanillaunica.gob.mx:443/ventanilla/DigitalizarDocumentoService", "Digitalizacion", registro);
 
                     }
@@ -659,8 +693,8 @@ namespace Bot_Vucem_472
                     if (RespuestaVucem.Body.Consulta.RespuestaBase.TieneError == false)
                     {
                         // A successful query without an e-document is treated through the error
-                        // list. That list may be null when TieneError is false, and then the loop
-                        // throws.
+                        // list. That list may be null when TieneError is false, and then the record
+                        // waits for a later run.
                         if (RespuestaVucem.Body.Consulta.EDocument != null && RespuestaVucem.Body.Consulta.EDocument != "")
                         {
                             registro.EDOCUMENT = RespuestaVucem.Body.Consulta.EDocument;
@@ -671,7 +705,7 @@ namespace Bot_Vucem_472
                         else
                         {
 
-                            foreach (string error in RespuestaVucem.Body.Consulta.RespuestaBase.Error.Mensaje)
+                            foreach (string error in RespuestaVucem.Body.Consulta.RespuestaBase.Error?.Mensaje ?? new List<string>())
                             {
                                 if (error == $"El número de operación {registro.NO_OPERACION} se encuentra procesando.")
                                 {
@@ -849,7 +883,7 @@ namespace Bot_Vucem_472
                         else
                         {
 
-                            foreach (string error in RespuestaVucem.Body.Consulta.RespuestaBase.Error.Mensaje)
+                            foreach (string error in RespuestaVucem.Body.Consulta.RespuestaBase.Error?.Mensaje ?? new List<string>())
                             {
                                 if (error == $"El número de operación {registro.Adicional23} se encuentra procesando.")
                                 {
@@ -1041,9 +1075,9 @@ namespace Bot_Vucem_472
                     {
                         string hashArchivo = await ObtenerHash160(archivo);
                         // Duplicates are checked only within this invoice. The same file in two
-                        // invoice folders is registered once per invoice, but files added earlier
-                        // in this loop are not in the list, so copies inside one folder are
-                        // registered twice.
+                        // invoice folders is registered once per invoice, and files added earlier
+                        // in this loop join the list, so copies inside one folder are registered
+                        // once.
                         if (!DocumentosDigitales.Any(d => d.HASH == hashArchivo))
                         {
                             var partesNombre = Path.GetFileName(archivo).Split('-');
@@ -1100,6 +1134,7 @@ namespace Bot_Vucem_472
                                 RUTA_BINARIO = archivo
                             };
                             await vucDigitalizacionService.AddAsync(vuc_digitalizacion);
+                            DocumentosDigitales.Add(vuc_digitalizacion);
                         }
 
                     }

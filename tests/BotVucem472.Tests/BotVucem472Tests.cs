@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
@@ -29,6 +31,7 @@ namespace BotVucem472.Tests
         readonly string dir = Path.Combine(Path.GetTempPath(), "bot007" + Guid.NewGuid().ToString("N"));
         readonly Stubs.VucemServer servidor = new Stubs.VucemServer().Start();
         readonly Empresa empresa;
+        HttpListener fijo;
 
         public BotVucem472Tests()
         {
@@ -41,6 +44,7 @@ namespace BotVucem472.Tests
         public void Dispose()
         {
             servidor.Dispose();
+            fijo?.Close();
             try { Directory.Delete(dir, true); } catch (IOException) { }
         }
 
@@ -130,6 +134,30 @@ namespace BotVucem472.Tests
         {
             using (var sha1 = SHA1.Create())
                 return BitConverter.ToString(sha1.ComputeHash(File.ReadAllBytes(ruta))).Replace("-", "");
+        }
+
+        /// <summary>Points the bot at a server that answers every request with texto, keeping each request's SOAPAction.</summary>
+        void Fijo(string texto, List<string> acciones = null)
+        {
+            var libre = new TcpListener(IPAddress.Loopback, 0);
+            libre.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)libre.LocalEndpoint).Port;
+            libre.Stop();
+            fijo = new HttpListener();
+            fijo.Prefixes.Add(url + "/");
+            fijo.Start();
+            Environment.SetEnvironmentVariable("VUCEM_SERVIDOR", url);
+            Task.Run(() =>
+            {
+                for (var l = fijo; ;)
+                {
+                    var c = l.GetContext();
+                    acciones?.Add(c.Request.Headers["SOAPAction"]);
+                    byte[] b = System.Text.Encoding.UTF8.GetBytes(texto);
+                    c.Response.OutputStream.Write(b, 0, b.Length);
+                    c.Response.Close();
+                }
+            });
         }
 
         string CarpetaFactura(Empresa e, string factura) => Path.Combine(e.PathRefere, "2024_03_05_1_2_3_" + factura);
@@ -255,6 +283,70 @@ namespace BotVucem472.Tests
             Assert.Empty(Directory.GetDirectories(inactiva.PathRefere));
             Assert.Null(Sql(inactiva, "SELECT ADICIONAL37 FROM GLO_REFERE_UNICO").Single()[0]);
             Assert.Equal("F002|b.pdf", Sql(empresa, "SELECT FACTURA || @p0 || NOMBRE_ARCHIVO FROM VUC_DIGITALIZACION", "|").Single()[0]);
+        }
+
+        [Fact]
+        public async Task UnaPasadaQueFallaNoTerminaElServicioYDetenerloSi()
+        {
+            Factura(empresa, 1, "F001");
+            Directory.Delete(empresa.PathConsolid);
+            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "bot_digit.ini"), Newtonsoft.Json.JsonConvert.SerializeObject(Config(empresa)));
+            var cts = new CancellationTokenSource();
+            var servicio = Task.Run(() => new Service1().ReadIni(cts.Token));
+            string carpeta = CarpetaFactura(empresa, "F001");
+            for (int i = 0; i < 600 && !Directory.Exists(carpeta); i++) await Task.Delay(100);
+            await Task.Delay(2000);
+            Directory.CreateDirectory(empresa.PathConsolid);
+            Pdf(carpeta, "5-factura.pdf");
+            for (int i = 0; i < 600 && !servicio.IsCompleted && Sql(empresa, "SELECT 1 FROM VUC_DIGITALIZACION WHERE ESTATUS = @p0", "E").Count == 0; i++) await Task.Delay(100);
+            Assert.False(servicio.IsCompleted);
+            Assert.Single(Sql(empresa, "SELECT 1 FROM VUC_DIGITALIZACION WHERE ESTATUS = @p0", "E"));
+            cts.Cancel();
+            Assert.Same(servicio, await Task.WhenAny(servicio, Task.Delay(30000)));
+        }
+
+        [Fact]
+        public async Task UnArchivoQueYaNoEstaVaAVucErroresYLosDemasSeEnvian()
+        {
+            Factura(empresa, 1, "F001");
+            string movido = Path.Combine(dir, "movido.pdf");
+            Sql(empresa, "INSERT INTO VUC_DIGITALIZACION (UNICO, ESTATUS, RUTA_BINARIO) VALUES (@p0, @p1, @p2); INSERT INTO VUC_CATEGORIAS (Unico, Adicional41, Adicional26) VALUES (@p0, @p1, @p2)", 1, "R", movido);
+            Pdf(CarpetaFactura(empresa, "F001"), "5-a.pdf");
+            Pdf(empresa.PathConsolid, "10-b.pdf");
+
+            await Pasada(empresa);
+
+            Assert.Equal(new[] { "F", "O" }, Sql(empresa, "SELECT ESTATUS FROM VUC_DIGITALIZACION ORDER BY UNICO").Select(f => f[0]));
+            Assert.Equal(new[] { "F", "O" }, Sql(empresa, "SELECT Adicional41 FROM VUC_CATEGORIAS ORDER BY Unico").Select(f => f[0]));
+            var errores = Sql(empresa, "SELECT TABLA, ADICIONAL5, ERRORES FROM VUC_ERRORES ORDER BY UNICO");
+            Assert.Equal(new[] { "VUC_DIGITALIZACION|1", "VUC_CATEGORIAS|1" }, errores.Select(f => $"{f[0]}|{f[1]}"));
+            Assert.All(errores, f => Assert.Contains("movido.pdf", (string)f[2]));
+        }
+
+        [Fact]
+        public async Task UnaConsultaSinErrorNiEDocumentEsperaLaSiguientePasada()
+        {
+            Fijo("<?xml version='1.0'?><S:Envelope xmlns:S='http://schemas.xmlsoap.org/soap/envelope/'><S:Body><n:consultaDigitalizarDocumentoServiceResponse xmlns:n='http://www.ventanillaunica.gob.mx/aga/digitalizar/ws/oxml/'>"
+                + "<d:respuestaBase xmlns:d='http://www.ventanillaunica.gob.mx/aga/digitalizar/ws/oxml/DigitalizarDocumento'><r:tieneError xmlns:r='http://www.ventanillaunica.gob.mx/common/ws/oxml/respuesta'>false</r:tieneError></d:respuestaBase>"
+                + "</n:consultaDigitalizarDocumentoServiceResponse></S:Body></S:Envelope>");
+            Sql(empresa, "INSERT INTO VUC_DIGITALIZACION (UNICO, ESTATUS, NO_OPERACION) VALUES (@p0, @p1, @p2); INSERT INTO VUC_CATEGORIAS (Unico, Adicional41, Adicional23) VALUES (@p0, @p1, @p2)", 1, "O", "5");
+
+            await Pasada(empresa);
+
+            Assert.Equal(new object[] { "O", null }, Sql(empresa, "SELECT ESTATUS, EDOCUMENT FROM VUC_DIGITALIZACION").Single());
+            Assert.Equal(new object[] { "O", null }, Sql(empresa, "SELECT Adicional41, Adicional24 FROM VUC_CATEGORIAS").Single());
+            Assert.Empty(Sql(empresa, "SELECT * FROM VUC_ERRORES"));
+        }
+
+        [Fact]
+        public async Task LaPeticionLlevaSuSoapAction()
+        {
+            var acciones = new List<string>();
+            Fijo("ok", acciones);
+            var respuesta = await new Bot_Vucem_472.Services.VucemService("https://www.ventanillaunica.gob.mx/ventanilla/DigitalizarDocumentoService")
+                .EnviarPeticionAsync("<a/>", "\"urn:digitalizar\"");
+            Assert.Equal("ok", respuesta.RawResponse);
+            Assert.Equal(new[] { "\"urn:digitalizar\"" }, acciones);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Bot_Vucem_472.Services
         {
             try
             {
-                string respuesta = await _soapClient.EnviarSoapAsync(xmlRequest, "");
+                string respuesta = await _soapClient.EnviarSoapAsync(xmlRequest, soapAction);
 
                 // On success MensajeError stays unset and RawResponse holds the reply text as
                 // received.

@@ -439,9 +439,9 @@ namespace GalriVia
         public void ExportPdf(string filename)
         {
             RestoreFormat();
-            FastReport.Export.Pdf.PDFExport report = new FastReport.Export.Pdf.PDFExport();
-            report.ShowProgress = false;
-            report.Export(mReport, filename);
+            FastReport.Export.Pdf.PDFExport export = new FastReport.Export.Pdf.PDFExport();
+            export.ShowProgress = false;
+            export.Export(mReport, filename);
         }
         /*
          Guarda en formato prepared
@@ -575,8 +575,8 @@ namespace GalriVia
         {
             try
             {
-                bool flag = false;
-                while (!flag)
+                bool toolbarReady = false;
+                while (!toolbarReady)
                 {
                     // This polls every 10 ms until the preview form is visible and its toolbar
                     // holds btnSave. Only then can the toolbar be modified.
@@ -588,7 +588,7 @@ namespace GalriVia
                         {
                             if (item != null && item.Name == "btnSave")
                             {
-                                flag = true;
+                                toolbarReady = true;
                                 break;
                             }
                         }

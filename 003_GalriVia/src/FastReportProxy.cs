@@ -410,7 +410,7 @@ namespace GalriVia
             {
                 // ShowPrepared doesn't run the report, so FinishReport doesn't fire: its handlers run here.
                 if (mTabularExportTemporaryFile != null) { FinishTabularExport(); }
-                mReport_StartReport(mReport, EventArgs.Empty);
+                mReport_FinishReport(mReport, EventArgs.Empty);
                 mReport.ShowPrepared(true);
             }
             else
@@ -418,7 +418,7 @@ namespace GalriVia
                 // DoublePass makes the report run twice, so totals such as page counts are known
                 // on the first page.
                 mReport.DoublePass = true;
-                mReport.FinishReport += mReport_StartReport;
+                mReport.FinishReport += mReport_FinishReport;
                 mReport.Show(true);
             }
         }
@@ -561,10 +561,10 @@ namespace GalriVia
         /*
          Esto ocurre cuando se termina de generar el reporte
          */
-        private void mReport_StartReport(object sender, EventArgs e)
+        private void mReport_FinishReport(object sender, EventArgs e)
         {
             // Each Preview subscribes again, so the handler serves one run only.
-            mReport.FinishReport -= mReport_StartReport;
+            mReport.FinishReport -= mReport_FinishReport;
             // FinishReport fires before the preview window and its toolbar exist. A background
             // thread therefore waits for them instead of blocking the thread that builds the
             // report.

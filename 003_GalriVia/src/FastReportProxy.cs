@@ -531,9 +531,9 @@ namespace GalriVia
         /*
          Agrega el boton para el envio de los reportes
          */
-        private void AgregarBotonEnviar(DevComponents.DotNetBar.SubItemsCollection cols, DevComponents.DotNetBar.ButtonItem btnSave, DevComponents.DotNetBar.ButtonItem btnSend)
+        private void AgregarBotonEnviar(DevComponents.DotNetBar.SubItemsCollection toolbarItems, DevComponents.DotNetBar.ButtonItem btnSave, DevComponents.DotNetBar.ButtonItem btnSend)
         {
-            int index = cols.IndexOf(btnSave);
+            int index = toolbarItems.IndexOf(btnSave);
             DevComponents.DotNetBar.ButtonItem mainItem = new DevComponents.DotNetBar.ButtonItem();
             mainItem.Text = "Enviar";
             mainItem.Tooltip = "Enviar por EDI";
@@ -556,7 +556,7 @@ namespace GalriVia
             }
             // The Send menu is inserted directly after Save. The EDI menu was inserted there
             // earlier, so Send ends up before EDI.
-            cols.Insert(index + 1, mainItem);
+            toolbarItems.Insert(index + 1, mainItem);
         }
         /*
          Esto ocurre cuando se termina de generar el reporte
@@ -724,9 +724,9 @@ namespace GalriVia
         }
         private void SaveXmlMemFormat(string xmlData)
         {
-            MemoryStream str = new MemoryStream(Encoding.UTF8.GetBytes(xmlData));
+            MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(xmlData));
             XmlDocument doc = new XmlDocument();
-            doc.Load(str);
+            doc.Load(stream);
             SaveXmlItem(doc.Root);
         }
         private void SaveXmlItem(XmlItem item)

@@ -49,8 +49,7 @@ namespace GalriVia
                 {
                     // if not, get the parent and declare the text
                     ExportPage ep = Declare(parent);
-                    TextObject tor=((TextObject)item);
-                    ep.Declare(tor);
+                    ep.Declare((TextObject)item);
                     return ep;
                     
                 }

@@ -32,11 +32,11 @@ namespace GalriVia
 		{
 			for (int i = 0; i < list.Length; i++) {
 				AssemblyName name = list[i];
-				var rel = name.Name+"="+name.CodeBase+"/"+name.FullName;
+				var key = name.Name+"="+name.CodeBase+"/"+name.FullName;
 				// The key joins name, code base and full name, so each assembly is loaded once and
 				// reference cycles end.
-				if (!loaded.Contains(rel)) {
-					loaded.Add(rel);
+				if (!loaded.Contains(key)) {
+					loaded.Add(key);
 					LoadAssemblies(System.AppDomain.CurrentDomain.Load(name).GetReferencedAssemblies(), loaded);
 				}
 			}

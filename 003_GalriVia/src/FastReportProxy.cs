@@ -957,7 +957,7 @@ namespace GalriVia
                 BandBase band = obj as BandBase;
                 if (band != null)
                 {
-                    band.AfterData += te_AfterPrint;
+                    band.AfterData += te_AfterData;
                 }
             }
             mReport.FinishReport += re_FinishReport;
@@ -970,7 +970,7 @@ namespace GalriVia
                 BandBase band = obj as BandBase;
                 if (band != null)
                 {
-                    band.AfterData -= te_AfterPrint;
+                    band.AfterData -= te_AfterData;
                 }
             }
             mReport.FinishReport -= re_FinishReport;
@@ -982,7 +982,7 @@ namespace GalriVia
             FinishTabularExport();
         }
 
-        private void te_AfterPrint(object sender, EventArgs e)
+        private void te_AfterData(object sender, EventArgs e)
         {
             mTabularExport.Print(sender as BandBase);
         }

@@ -1,7 +1,7 @@
 namespace VucemDLL
 {
     /// <summary>
-    /// Holds no members; nothing in the shown code refers to it.
+    /// Holds no members.
     /// </summary>
     public class Class1
     {

@@ -24,8 +24,8 @@ namespace VucemDLL
             {
                 // Throws FormatException on text that is not valid Base64, before any command runs
                 // or any output file is written.
-                byte[] base64 = Convert.FromBase64String(args[3]);
-                Utils.Llave.FormatoPEM = Encoding.UTF8.GetString(base64);
+                byte[] bytesPEM = Convert.FromBase64String(args[3]);
+                Utils.Llave.FormatoPEM = Encoding.UTF8.GetString(bytesPEM);
                 TextLog.WriteLog("PEM obtenido \n");
             }
 

@@ -19,21 +19,21 @@ namespace VucemDLL.Services
         /// Blocks on the async version; Task.Run keeps the wait off any captured synchronization
         /// context.
         /// </summary>
-        public string EnviarPeticionCelFan(string rutaXML, string enpoint)
+        public string EnviarPeticionCelFan(string rutaXML, string endpoint)
         {
-            return Task.Run(() => EnviarPeticionCelFanAsync(rutaXML, enpoint)).GetAwaiter().GetResult();
+            return Task.Run(() => EnviarPeticionCelFanAsync(rutaXML, endpoint)).GetAwaiter().GetResult();
         }
 
-        public async Task<string> EnviarPeticionCelFanAsync(string rutaXML, string enpoint)
+        public async Task<string> EnviarPeticionCelFanAsync(string rutaXML, string endpoint)
         {
 
             string retorno = "";
             // Sent as the SOAPAction together with the endpoint passed in.
-            string url = "https://www.w3schools.com/xml/CelsiusToFahrenheit";
+            string soapAction = "https://www.w3schools.com/xml/CelsiusToFahrenheit";
 
 
             WebServiceClient enviarPeticion = new WebServiceClient();
-            var response = await enviarPeticion.SendAsync<CelsiusToFahrenheitResponse>(enpoint, url, rutaXML);
+            var response = await enviarPeticion.SendAsync<CelsiusToFahrenheitResponse>(endpoint, soapAction, rutaXML);
 
 
             retorno = response.Success.ToString() + "\n" + response.RawResponse + "\n" + (response.ErrorMessage ?? "");

@@ -45,8 +45,8 @@ namespace VucemDLL.Services
             string baseDir = AppDomain.CurrentDomain.BaseDirectory;
 
             //Concatena
-            string rutaXSD = Path.Combine(baseDir, "vucem.xslt");
-            transform.Load(rutaXSD); //Carga el xslt
+            string rutaXSLT = Path.Combine(baseDir, "vucem.xslt");
+            transform.Load(rutaXSLT); //Carga el xslt
             var writer = new System.IO.StringWriter(); //Objeto
             var resultadoXml = System.Xml.XmlWriter.Create(writer, transform.OutputSettings); //Objeto
             // The transform output is the original string, not XML: the stylesheet's text output
@@ -331,11 +331,11 @@ private void EditarXMLMV(string rutaXML, string cadenaOriginal, string sello)
 /// </summary>
 private string Sellar(string result)
 {
-    string rutaLlavePem=Llave.FormatoPEM;
+    string llavePem=Llave.FormatoPEM;
     byte[] cadenaBytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(result);
 
     // The key is parsed from PEM on every signature.
-    RSA rsa = CargarRSADesdePEMString(rutaLlavePem);
+    RSA rsa = CargarRSADesdePEMString(llavePem);
     byte[] firma = rsa.SignData(cadenaBytes, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
 
     return Convert.ToBase64String(firma);

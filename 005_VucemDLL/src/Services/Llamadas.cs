@@ -55,16 +55,16 @@ namespace VucemDLL.Services
          
 
 
-            string result = writer.ToString(); //Aqi se guarda la cadena original
+            string cadenaOriginal = writer.ToString(); //Aqi se guarda la cadena original
             // Only LF is removed; a CR left in the transform output stays in the signed string.
-            result = result.Replace("\n", ""); //Formateada
+            cadenaOriginal = cadenaOriginal.Replace("\n", ""); //Formateada
 
     
             // 5. Firmar XML
-            string firma = this.Sellar(result);
+            string firma = this.Sellar(cadenaOriginal);
 
             // 4. Editar XML
-            EditarXMLCove(rutaXML,result, firma); //Formatea en txt, xslt, xml
+            EditarXMLCove(rutaXML,cadenaOriginal, firma); //Formatea en txt, xslt, xml
 
             //Preparar petición y llamar a cliente SOAP (ejemplo síncrono)
             var servicio = new VucemService("https://www.ventanillaunica.gob.mx/ventanilla/RecibirCoveService");
@@ -329,10 +329,10 @@ private void EditarXMLMV(string rutaXML, string cadenaOriginal, string sello)
 /// so characters outside Latin-1 become '?' before hashing, and the verifier must use the same
 /// encoding.
 /// </summary>
-private string Sellar(string result)
+private string Sellar(string cadenaOriginal)
 {
     string llavePem=Llave.FormatoPEM;
-    byte[] cadenaBytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(result);
+    byte[] cadenaBytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(cadenaOriginal);
 
     // The key is parsed from PEM on every signature.
     RSA rsa = CargarRSADesdePEMString(llavePem);

@@ -537,7 +537,7 @@ public string FirmarXML(string rutaXML) {
             string contraseña = "";
             string numeroOperacion = "";
 
-            string rawResponse2 = "";
+            string xmlCompleto = "";
 
         TextLog.WriteLog("\nRuta del archivo: " + rutaXML);
         TextLog.WriteLog("\nNombre del archivo:" + fileName);
@@ -607,28 +607,28 @@ public string FirmarXML(string rutaXML) {
 
                 /*==================== ESTE BLOQUE ES HASTA AQUI ===========================*/
 
-                rawResponse2 =  ExtraerXmlDeMime(rawResponse);
+                xmlCompleto =  ExtraerXmlDeMime(rawResponse);
                 // With no envelope to cut out, the raw text (HTTP error or exception message) is returned.
-                if (string.IsNullOrEmpty(rawResponse2) && rawResponse != "")
+                if (string.IsNullOrEmpty(xmlCompleto) && rawResponse != "")
                 {
                     return rawResponse;
                 }
         }
         
             try{
-                // In the query-file path rawResponse2 is still "", so parsing is skipped and the
+                // In the query-file path xmlCompleto is still "", so parsing is skipped and the
                 // number from the file is used.
-                if (rawResponse2 != ""){
+                if (xmlCompleto != ""){
                     // numeroOperacion is looked up with no namespace; a namespaced element is not
                     // matched and the reply is returned unchanged.
-                    var numeroOperacionNode = XDocument.Parse(rawResponse2)
+                    var numeroOperacionNode = XDocument.Parse(xmlCompleto)
                     .Descendants("numeroOperacion")
                     .FirstOrDefault();
 
             // Si el nodo no existe, regresa la respuesta tal cual
                 if (numeroOperacionNode == null)
                 {
-                    return rawResponse2;
+                    return xmlCompleto;
                 }
 
                 numeroOperacion = numeroOperacionNode.Value.Trim();
@@ -636,7 +636,7 @@ public string FirmarXML(string rutaXML) {
                 // Si es literalmente "0", regresa la respuesta tal cual
                 if (numeroOperacion == "0")
                 {
-                    return rawResponse2;
+                    return xmlCompleto;
                 }
                 }
 
@@ -694,7 +694,7 @@ public string FirmarXML(string rutaXML) {
         catch {
             // Any failure while parsing, building or sending the query returns the submission
             // reply instead.
-            return rawResponse2;
+            return xmlCompleto;
         }
     }
 

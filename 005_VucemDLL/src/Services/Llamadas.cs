@@ -642,7 +642,7 @@ public string FirmarXML(string rutaXML) {
 
                 /* ESTE ES EL BLOQUE PARA OBTENER EL XML DE CONSULTA, QUE SOLO REQUIERE EL NUMERO DE OPERACIÓN, NO EL XML COMPLETO DE ENVIO DE MV ENTONCES SE VUELVE A GENERAR EL XML */
 
-            string FechaActual = "Timestamp-" + System.Guid.NewGuid().ToString();
+            string idTimestamp = "Timestamp-" + System.Guid.NewGuid().ToString();
             // Created and Expires are UTC with a 2-minute window, for example 10:00:00Z to
             // 10:02:00Z, so the query must reach the server within that time.
             string FechaCreacion = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
@@ -667,7 +667,7 @@ public string FirmarXML(string rutaXML) {
                                 new XElement(wsse + "Password", new XAttribute("Type", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText"), contraseña)
                             ),
                             new XElement(wsu + "Timestamp",
-                                new XAttribute(wsu + "Id", FechaActual),
+                                new XAttribute(wsu + "Id", idTimestamp),
                                 new XElement(wsu + "Created", FechaCreacion),
                                 new XElement(wsu + "Expires", FechaExpiracion)
                             )

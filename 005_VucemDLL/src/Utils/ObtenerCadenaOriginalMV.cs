@@ -8,11 +8,11 @@ namespace VucemDLL.Utils
     public class ObtenerCadenaOriginalMV
     {
         /// <summary>
-        /// The xml parameter is a file path, not XML text.
+        /// Reads the XML from the file at rutaXML.
         /// </summary>
-        public string ObtenerCadenaOriginal(string xml)
+        public string ObtenerCadenaOriginal(string rutaXML)
         {
-            string contenido = File.ReadAllText(xml);
+            string contenido = File.ReadAllText(rutaXML);
 
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(contenido);

@@ -59,9 +59,9 @@ namespace VucemDLL.Utils
 
             // Nodo hoja si ningún hijo es elemento
             bool esHoja = true;
-            foreach (var hijo in nodo.ChildNodes)
+            foreach (XmlNode hijo in nodo.ChildNodes)
             {
-                if (((XmlNode)hijo).NodeType == XmlNodeType.Element)
+                if (hijo.NodeType == XmlNodeType.Element)
                 {
                     esHoja = false;
                     break;

@@ -10,9 +10,7 @@ namespace VucemDLL.Services
 
         public string PruebaRetornoString()
         {
-            string retorno = "PruebaExitosa";
-
-            return retorno;
+            return "PruebaExitosa";
         }
 
         /// <summary>
@@ -27,7 +25,6 @@ namespace VucemDLL.Services
         public async Task<string> EnviarPeticionCelFanAsync(string rutaXML, string endpoint)
         {
 
-            string retorno = "";
             // Sent as the SOAPAction together with the endpoint passed in.
             string soapAction = "https://www.w3schools.com/xml/CelsiusToFahrenheit";
 
@@ -36,10 +33,7 @@ namespace VucemDLL.Services
             var response = await enviarPeticion.SendAsync<CelsiusToFahrenheitResponse>(endpoint, soapAction, rutaXML);
 
 
-            retorno = response.Success.ToString() + "\n" + response.RawResponse + "\n" + (response.ErrorMessage ?? "");
-
-
-            return retorno;
+            return response.Success.ToString() + "\n" + response.RawResponse + "\n" + (response.ErrorMessage ?? "");
         }
 
 

@@ -175,8 +175,7 @@ namespace VucemDLL.Services
     var serializer = new XmlSerializer(typeof(RespuestaVucemDigitalizacionXML.Envelope));
     using (var reader = new StringReader(xmlExtraido))
     {
-        var resultado = (RespuestaVucemDigitalizacionXML.Envelope)serializer.Deserialize(reader);
-        return resultado;
+        return (RespuestaVucemDigitalizacionXML.Envelope)serializer.Deserialize(reader);
     }
 }
 

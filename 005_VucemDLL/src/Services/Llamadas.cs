@@ -225,8 +225,7 @@ namespace VucemDLL.Services
 
         // 1. Generar la cadena original desde el XML
         var obtenerCadena = new ObtenerCadenaOriginalMV();
-        string cadenaOriginal = "";
-        cadenaOriginal = obtenerCadena.ObtenerCadenaOriginal(rutaXML);
+        string cadenaOriginal = obtenerCadena.ObtenerCadenaOriginal(rutaXML);
         // 2. Limpiar saltos de línea (si los hay)
         cadenaOriginal = cadenaOriginal.Replace("\n", "");
 
@@ -360,8 +359,7 @@ public string FirmarXML(string rutaXML) {
 
         // 1. Generar la cadena original desde el XML
         var obtenerCadena = new ObtenerCadenaOriginalMV();
-        string cadenaOriginal = "";
-        cadenaOriginal = obtenerCadena.ObtenerCadenaOriginal(rutaXML);
+        string cadenaOriginal = obtenerCadena.ObtenerCadenaOriginal(rutaXML);
         // 2. Limpiar saltos de línea (si los hay)
         cadenaOriginal = cadenaOriginal.Replace("\n", "");
 
@@ -559,8 +557,7 @@ public string FirmarXML(string rutaXML) {
             var obtenerCadena = new ObtenerCadenaOriginalMV();
 
                 /*==================== ESTE BLOQUE ES PARA ENVIAR LA PETICION ===========================*/
-                string cadenaOriginal = "";
-                cadenaOriginal = obtenerCadena.ObtenerCadenaOriginal(rutaXML);
+                string cadenaOriginal = obtenerCadena.ObtenerCadenaOriginal(rutaXML);
                 cadenaOriginal = cadenaOriginal.Replace("\n", "");
 
                 XDocument doc = XDocument.Load(rutaXML);

@@ -26,21 +26,21 @@ namespace VucemDLL.Utils
                     try
                     {
                         dosBytes = 0;
-                        // BinaryReader reads little-endian, so 33072 is bytes 0x30 0x81 (SEQUENCE
-                        // with a one-byte length) and 33328 is 0x30 0x82 (two-byte length); the
+                        // BinaryReader reads little-endian, so 0x8130 is bytes 0x30 0x81 (SEQUENCE
+                        // with a one-byte length) and 0x8230 is 0x30 0x82 (two-byte length); the
                         // length itself is skipped.
                         dosBytes = binr.ReadUInt16();
-                        if (dosBytes == 33072)
+                        if (dosBytes == 0x8130)
                             binr.ReadByte();
-                        else if (dosBytes == 33328)
+                        else if (dosBytes == 0x8230)
                         {
                             binr.ReadInt16();
                         }
                         else
                             return new RSAParameters();
-                        // 258 is bytes 0x02 0x01, an INTEGER of length one; the next byte must be
+                        // 0x0102 is bytes 0x02 0x01, an INTEGER of length one; the next byte must be
                         // the version 0.
-                        if (binr.ReadUInt16() != 258)
+                        if (binr.ReadUInt16() != 0x0102)
                             return new RSAParameters();
                         if (binr.ReadByte() != 0)
                             return new RSAParameters();
@@ -77,11 +77,10 @@ namespace VucemDLL.Utils
                 return null;
             byte byteLongitud = binr.ReadByte();
             int longitud = 0;
-            // 129 and 130 are 0x81 and 0x82, long-form DER lengths held in one or two following
-            // bytes.
-            if (byteLongitud == 129)
+            // 0x81 and 0x82 mark long-form DER lengths held in one or two following bytes.
+            if (byteLongitud == 0x81)
                 longitud = binr.ReadByte();
-            else if (byteLongitud == 130)
+            else if (byteLongitud == 0x82)
             {
                 byte byteAlto = binr.ReadByte();
                 byte byteBajo = binr.ReadByte();

@@ -30,8 +30,6 @@ class Program
             rutaLog = "C:\\Users\\usuario\\Documents\\ImportarBoms\\BOMS_202606101608_Resultado.txt";
         }
 
-        await GetContext(connectionString);
-
         LimpiarDelimitadorBoms(rutaArchivo);
         await ImportarAsync(rutaArchivo, rutaLog);
 

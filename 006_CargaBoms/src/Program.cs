@@ -1,7 +1,5 @@
-using CargaBoms.Models;
 using CargaBoms.Data;
 using CargaBoms.Services;
-using Microsoft.EntityFrameworkCore;
 using System.Text;
 
 

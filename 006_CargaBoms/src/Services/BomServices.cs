@@ -1,4 +1,3 @@
-using System.Linq.Expressions;
 using CargaBoms.Data;
 using CargaBoms.Models;
 using ClosedXML.Excel;

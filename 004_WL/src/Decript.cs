@@ -46,8 +46,8 @@ namespace WL
             // The parameter count 1 must match the AddParam calls made just before.
             this.m_LiaisonInstance.AppelMethodeInstance("Desencriptar", 1);
             // The result is read right after the call, before another call can replace it.
-            object obj2 = LiaisonInstance.pGetReturnedValue(typeof(string));
-            return (string)Convert.ChangeType(obj2, typeof(string));
+            object resultado = LiaisonInstance.pGetReturnedValue(typeof(string));
+            return (string)Convert.ChangeType(resultado, typeof(string));
         }
 
         public string Password
@@ -56,8 +56,8 @@ namespace WL
             {
                 LiaisonInstance.PrepareAppel();
                 this.m_LiaisonInstance.GetMembreInstance("Password");
-                object obj2 = LiaisonInstance.pGetReturnedValue(typeof(string));
-                return (string)Convert.ChangeType(obj2, typeof(string));
+                object resultado = LiaisonInstance.pGetReturnedValue(typeof(string));
+                return (string)Convert.ChangeType(resultado, typeof(string));
             }
             set
             {

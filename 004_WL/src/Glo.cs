@@ -16,8 +16,8 @@ namespace WL
             {
                 LiaisonInstance.PrepareAppel();
                 LiaisonInstance.GetVariableCollection(WDtoNETContexte.m_nContexte, "Glo", "password");
-                object obj2 = LiaisonInstance.pGetReturnedValue(typeof(string));
-                return (string)Convert.ChangeType(obj2, typeof(string));
+                object resultado = LiaisonInstance.pGetReturnedValue(typeof(string));
+                return (string)Convert.ChangeType(resultado, typeof(string));
             }
             set
             {
@@ -34,8 +34,8 @@ namespace WL
             // The method is named by a numeric identifier here rather than by name; the final 1 is
             // the parameter count.
             LiaisonInstance.AppelMethodeStatique(WDtoNETContexte.m_nContexte, 1818972925358137092UL, 0x70000, 1);
-            object obj2 = LiaisonInstance.pGetReturnedValue(typeof(string));
-            return (string)Convert.ChangeType(obj2, typeof(string));
+            object resultado = LiaisonInstance.pGetReturnedValue(typeof(string));
+            return (string)Convert.ChangeType(resultado, typeof(string));
         }
     }
 }

@@ -6,7 +6,7 @@ namespace WL
     [ComVisible(false)]
     internal class WDtoNETContexte
     {
-        private static object __Create0(LiaisonInstance liaison)
+        private static object CrearDecript(LiaisonInstance liaison)
         {
             return new Decript(liaison);
         }
@@ -18,7 +18,7 @@ namespace WL
             {
                 m_nContexte = LiaisonInstance.nInitWDL("", "WDtoNET.WDL", 0, 9);
                 // Lets the runtime hand back Decript objects as .NET wrappers.
-                LiaisonInstance.DeclareFactory(m_nContexte, "Decript", new Factory(WDtoNETContexte.__Create0));
+                LiaisonInstance.DeclareFactory(m_nContexte, "Decript", new Factory(WDtoNETContexte.CrearDecript));
             }
         }
 

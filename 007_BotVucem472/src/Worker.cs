@@ -1059,18 +1059,18 @@ namespace Bot_Vucem_472
             {
                 // The folder's own name, whatever the base path looks like.
                 string carpetaTrabajo = carpeta.Info.Name;
-                Carpeta carpeta1 = new Carpeta();
+                Carpeta datosCarpeta = new Carpeta();
                 string[] partes = carpetaTrabajo.Split('_');
-                carpeta1.Mod = partes[3];
-                carpeta1.Tipo = partes[4];
-                carpeta1.Subtipo = partes[5];
-                carpeta1.Factura = partes[6];
-                carpeta1.Fecha = carpeta.Fecha;
+                datosCarpeta.Mod = partes[3];
+                datosCarpeta.Tipo = partes[4];
+                datosCarpeta.Subtipo = partes[5];
+                datosCarpeta.Factura = partes[6];
+                datosCarpeta.Fecha = carpeta.Fecha;
                 // Invoices already marked processed are skipped entirely, so new PDFs added to
                 // their folders are ignored.
-                if (!await gloUnicoRefereService.FacturaProcesada(carpeta1.Mod, carpeta1.Tipo, carpeta1.Subtipo, carpeta1.Factura))
+                if (!await gloUnicoRefereService.FacturaProcesada(datosCarpeta.Mod, datosCarpeta.Tipo, datosCarpeta.Subtipo, datosCarpeta.Factura))
                 {
-                    List<VUC_DIGITALIZACION> DocumentosDigitales = await vucDigitalizacionService.GetallByModTipoSubtipoFactura(carpeta1.Mod, carpeta1.Tipo, carpeta1.Subtipo, carpeta1.Factura);
+                    List<VUC_DIGITALIZACION> DocumentosDigitales = await vucDigitalizacionService.GetallByModTipoSubtipoFactura(datosCarpeta.Mod, datosCarpeta.Tipo, datosCarpeta.Subtipo, datosCarpeta.Factura);
                     foreach (string archivo in Directory.GetFiles(carpeta.Info.FullName, "*.pdf", SearchOption.AllDirectories))
                     {
                         string hashArchivo = await ObtenerHash160(archivo);
@@ -1120,10 +1120,10 @@ namespace Bot_Vucem_472
                             }
                             VUC_DIGITALIZACION vuc_digitalizacion = new VUC_DIGITALIZACION
                             {
-                                MOD = carpeta1.Mod,
-                                TIPO = carpeta1.Tipo,
-                                SUBTIPO = carpeta1.Subtipo,
-                                FACTURA = carpeta1.Factura,
+                                MOD = datosCarpeta.Mod,
+                                TIPO = datosCarpeta.Tipo,
+                                SUBTIPO = datosCarpeta.Subtipo,
+                                FACTURA = datosCarpeta.Factura,
                                 HASH = hashArchivo,
                                 FECHA_MOD_SQLDATEHANDLE = DateTime.Now,
                                 HORA_MOD_SQLDATEHANDLE = DateTime.Now,

@@ -150,7 +150,7 @@ namespace Bot_Vucem_472
                             continue;
                     }
 
-                    VUC_CATEGORIAS vUC_CATEGORIAS = new VUC_CATEGORIAS
+                    VUC_CATEGORIAS categoria = new VUC_CATEGORIAS
                     {
                         Adicional25 = hashArchivo,
                         Fecha_Mod_Sqldatehandle = DateTime.Now,
@@ -160,7 +160,7 @@ namespace Bot_Vucem_472
                         Descripcion = nombre,
                         Adicional26 = archivo
                     };
-                    await vucCategoriasService.AddAsync(vUC_CATEGORIAS);
+                    await vucCategoriasService.AddAsync(categoria);
                 }
 
             }
@@ -210,13 +210,13 @@ namespace Bot_Vucem_472
                         }
                         catch (IOException ex)
                         {
-                            VUC_ERRORES vUC_ERRORES = new VUC_ERRORES()
+                            VUC_ERRORES registroError = new VUC_ERRORES()
                             {
                                 ADICIONAL5 = int.Parse(registro.Unico.ToString()),
                                 TABLA = "VUC_CATEGORIAS",
                                 ERRORES = ex.Message
                             };
-                            await vucErrores.AddAsync(vUC_ERRORES);
+                            await vucErrores.AddAsync(registroError);
                             registro.Adicional41 = "F";
                             await vucCategoriasService.UpdateAsync(registro);
                             continue;
@@ -493,13 +493,13 @@ namespace Bot_Vucem_472
                         }
                         catch (IOException ex)
                         {
-                            VUC_ERRORES vUC_ERRORES = new VUC_ERRORES()
+                            VUC_ERRORES registroError = new VUC_ERRORES()
                             {
                                 ADICIONAL5 = int.Parse(registro.UNICO.ToString()),
                                 TABLA = "VUC_DIGITALIZACION",
                                 ERRORES = ex.Message
                             };
-                            await vucErrores.AddAsync(vUC_ERRORES);
+                            await vucErrores.AddAsync(registroError);
                             registro.ESTATUS = "F";
                             await vucDigitalizacionService.UpdateAsync(registro);
                             continue;
@@ -645,13 +645,13 @@ namespace Bot_Vucem_472
                         }
                         else
                         {
-                            VUC_ERRORES vUC_ERRORES7 = new VUC_ERRORES()
+                            VUC_ERRORES registroError = new VUC_ERRORES()
                             {
                                 ADICIONAL5 = int.Parse(registro.UNICO.ToString()),
                                 TABLA = "VUC_DIGITALIZACION",
                                 ERRORES = RespuestaVucem.Body.Registro.Acuse.Mensaje
                             };
-                            await vucErrores.AddAsync(vUC_ERRORES7);
+                            await vucErrores.AddAsync(registroError);
                             registro.ESTATUS = "F";
                             await vucDigitalizacionService.UpdateAsync(registro);
                             return false;
@@ -670,14 +670,14 @@ namespace Bot_Vucem_472
                             {
                                 return false;
                             }
-                            VUC_ERRORES vUC_ERRORES6 = new VUC_ERRORES()
+                            VUC_ERRORES registroError = new VUC_ERRORES()
                             {
                                 ADICIONAL5 = int.Parse(registro.UNICO.ToString()),
                                 TABLA = "VUC_DIGITALIZACION",
                                 ERRORES = error
                             };
 
-                            await vucErrores.AddAsync(vUC_ERRORES6);
+                            await vucErrores.AddAsync(registroError);
                             registro.ESTATUS = "F";
                             await vucDigitalizacionService.UpdateAsync(registro);
                         }
@@ -711,13 +711,13 @@ namespace Bot_Vucem_472
                                 {
                                     return false;
                                 }
-                                VUC_ERRORES vUC_ERRORES5 = new VUC_ERRORES()
+                                VUC_ERRORES registroError = new VUC_ERRORES()
                                 {
                                     ADICIONAL5 = int.Parse(registro.UNICO.ToString()),
                                     TABLA = "VUC_DIGITALIZACION",
                                     ERRORES = error
                                 };
-                                await vucErrores.AddAsync(vUC_ERRORES5);
+                                await vucErrores.AddAsync(registroError);
                                 registro.ESTATUS = "F";
                                 await vucDigitalizacionService.UpdateAsync(registro);
                             }
@@ -734,13 +734,13 @@ namespace Bot_Vucem_472
                             {
                                 return false;
                             }
-                            VUC_ERRORES vUC_ERRORES4 = new VUC_ERRORES()
+                            VUC_ERRORES registroError = new VUC_ERRORES()
                             {
                                 ADICIONAL5 = int.Parse(registro.UNICO.ToString()),
                                 TABLA = "VUC_DIGITALIZACION",
                                 ERRORES = error
                             };
-                            await vucErrores.AddAsync(vUC_ERRORES4);
+                            await vucErrores.AddAsync(registroError);
                             registro.ESTATUS = "F";
                             await vucDigitalizacionService.UpdateAsync(registro);
                         }
@@ -761,13 +761,13 @@ namespace Bot_Vucem_472
                 {
                     return false;
                 }
-                VUC_ERRORES vUC_ERRORES3 = new VUC_ERRORES()
+                VUC_ERRORES registroError = new VUC_ERRORES()
                 {
                     ADICIONAL5 = int.Parse(registro.UNICO.ToString()),
                     TABLA = "VUC_DIGITALIZACION",
                     ERRORES = respuesta.MensajeError
                 };
-                await vucErrores.AddAsync(vUC_ERRORES3);
+                await vucErrores.AddAsync(registroError);
                 registro.ESTATUS = "F";
                 await vucDigitalizacionService.UpdateAsync(registro);
                 return false;
@@ -821,14 +821,14 @@ namespace Bot_Vucem_472
                         }
                         else
                         {
-                            VUC_ERRORES vUC_ERRORES = new VUC_ERRORES()
+                            VUC_ERRORES registroError = new VUC_ERRORES()
                             {
                                 ADICIONAL5 = int.Parse(registro.Unico.ToString()),
                                 TABLA = "VUC_CATEGORIAS",
                                 ERRORES = RespuestaVucem.Body.Registro.Acuse.Mensaje
                             };
 
-                            await vucErrores.AddAsync(vUC_ERRORES);
+                            await vucErrores.AddAsync(registroError);
                             registro.Adicional41 = "F";
                             await vucCategoriasService.UpdateAsync(registro);
                             return false;
@@ -847,7 +847,7 @@ namespace Bot_Vucem_472
                             {
                                 return false;
                             }
-                            VUC_ERRORES vUC_ERRORES2 = new VUC_ERRORES()
+                            VUC_ERRORES registroError = new VUC_ERRORES()
                             {
                                 ADICIONAL5 = int.Parse(registro.Unico.ToString()),
                                 TABLA = "VUC_CATEGORIAS",
@@ -858,7 +858,7 @@ namespace Bot_Vucem_472
                             {
                                 logManager.WriteLog($"Error VUC_CATEGORIAS: {err}", true);
                             }
-                            await vucErrores.AddAsync(vUC_ERRORES2);
+                            await vucErrores.AddAsync(registroError);
                             registro.Adicional41 = "F";
                             await vucCategoriasService.UpdateAsync(registro);
                         }
@@ -889,14 +889,14 @@ namespace Bot_Vucem_472
                                 {
                                     return false;
                                 }
-                                VUC_ERRORES vUC_ERRORES1 = new VUC_ERRORES()
+                                VUC_ERRORES registroError = new VUC_ERRORES()
                                 {
                                     ADICIONAL5 = int.Parse(registro.Unico.ToString()),
                                     TABLA = "VUC_CATEGORIAS",
                                     ERRORES = error
                                 };
 
-                                await vucErrores.AddAsync(vUC_ERRORES1);
+                                await vucErrores.AddAsync(registroError);
                                 registro.Adicional41 = "F";
                                 await vucCategoriasService.UpdateAsync(registro);
                             }
@@ -913,14 +913,14 @@ namespace Bot_Vucem_472
                             {
                                 return false;
                             }
-                            VUC_ERRORES vUC_ERRORES = new VUC_ERRORES()
+                            VUC_ERRORES registroError = new VUC_ERRORES()
                             {
                                 ADICIONAL5 = int.Parse(registro.Unico.ToString()),
                                 TABLA = "VUC_CATEGORIAS",
                                 ERRORES = error
                             };
 
-                            await vucErrores.AddAsync(vUC_ERRORES);
+                            await vucErrores.AddAsync(registroError);
                             registro.Adicional41 = "F";
                             await vucCategoriasService.UpdateAsync(registro);
                         }
@@ -943,14 +943,14 @@ namespace Bot_Vucem_472
                 {
                     return false;
                 }
-                VUC_ERRORES vUC_ERRORES5 = new VUC_ERRORES()
+                VUC_ERRORES registroError = new VUC_ERRORES()
                 {
                     ADICIONAL5 = int.Parse(registro.Unico.ToString()),
                     TABLA = "VUC_CATEGORIAS",
                     ERRORES = respuesta.MensajeError
                 };
 
-                await vucErrores.AddAsync(vUC_ERRORES5);
+                await vucErrores.AddAsync(registroError);
                 registro.Adicional41 = "F";
                 await vucCategoriasService.UpdateAsync(registro);
                 return false;

@@ -261,7 +261,6 @@ namespace Bot_Vucem_472
 
             var certificadoPEMEncriptada = System.Text.Encoding.UTF8.GetString(datosEmisor.ArchivoCer);
 
-            Desencriptar dESENCRIPTAR = new Desencriptar();
             logManager.WriteLog("Desencriptando certificado PEM para VUC_CATEGORIAS", true);
             string certificadoPEM = Desencriptar.DecryptFromBase64ToString(certificadoPEMEncriptada);
 
@@ -274,11 +273,9 @@ namespace Bot_Vucem_472
             certificadoPEM = certificadoPEM.Replace("\n", "");
             var ArchivoKeyEncriptada = System.Text.Encoding.UTF8.GetString(datosEmisor.ArchivoKey);
 
-            Desencriptar dESENCRIPTAR2 = new Desencriptar();
             logManager.WriteLog("Desencriptando PEM para VUC_CATEGORIAS", true);
             string ArchivoKey = Desencriptar.DecryptFromBase64ToString(ArchivoKeyEncriptada);
 
-            Desencriptar dESENCRIPTAR3 = new Desencriptar();
             logManager.WriteLog("Desencriptando password para VUC_CATEGORIAS", true);
             // The password is decrypted from the RutaArchivoKey column, not from a password
             // column.
@@ -379,7 +376,6 @@ namespace Bot_Vucem_472
             var certificadoPemEncriptados = System.Text.Encoding.UTF8.GetString(datosEmisor.ArchivoCer);
 
 
-            Desencriptar dESENCRIPTAR = new Desencriptar();
             logManager.WriteLog("Desencriptando certificado PEM para VUC_CATEGORIAS", true);
             string certificadoPEM = Desencriptar.DecryptFromBase64ToString(certificadoPemEncriptados);
             logManager.WriteLog("PEM Desencriptada para VUC_CATEGORIAS", true);
@@ -391,10 +387,8 @@ namespace Bot_Vucem_472
 
             var ArchivoKeyEncriptada = System.Text.Encoding.UTF8.GetString(datosEmisor.ArchivoKey);
 
-            Desencriptar dESENCRIPTAR2 = new Desencriptar();
             var ArchivoKey = Desencriptar.DecryptFromBase64ToString(ArchivoKeyEncriptada);
 
-            Desencriptar dESENCRIPTAR3 = new Desencriptar();
             logManager.WriteLog("Desencriptando password para VUC_CATEGORIAS", false);
             string password = Desencriptar.DecryptFromBase64ToString(datosEmisor.RutaArchivoKey);
             logManager.WriteLog("Password desencriptado para VUC_CATEGORIAS", false);
@@ -534,7 +528,6 @@ namespace Bot_Vucem_472
 
             var certificadoPEMEncriptada = System.Text.Encoding.UTF8.GetString(datosEmisor.ArchivoCer);
 
-            Desencriptar dESENCRIPTAR = new Desencriptar();
             string certificadoPEM = Desencriptar.DecryptFromBase64ToString(certificadoPEMEncriptada);
 
 
@@ -543,10 +536,8 @@ namespace Bot_Vucem_472
             certificadoPEM = certificadoPEM.Replace("\n", "");
             var ArchivoKeyEncriptada = System.Text.Encoding.UTF8.GetString(datosEmisor.ArchivoKey);
 
-            Desencriptar dESENCRIPTAR2 = new Desencriptar();
             string ArchivoKey = Desencriptar.DecryptFromBase64ToString(ArchivoKeyEncriptada);
 
-            Desencriptar dESENCRIPTAR3 = new Desencriptar();
             string password = Desencriptar.DecryptFromBase64ToString(datosEmisor.RutaArchivoKey);
 
 

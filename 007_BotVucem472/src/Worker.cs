@@ -97,10 +97,10 @@ namespace Bot_Vucem_472
                 // "2024_03_05_1_2_3_F001". RecorrerCarpetas reads fields 3 to 6 by position, so
                 // MOD, TIPO or SUBTIPO containing '_' would shift the invoice field.
                 var FechaCarpeta = factura.ADICIONAL31.ToString("yyyy_MM_dd");
-                var MombreCarpeta = $"{FechaCarpeta}_{factura.MOD}_{factura.TIPO}_{factura.SUBTIPO}_{GloUnicoRefereService.ExtraerFactura(factura.FACTURA)}";
+                var NombreCarpeta = $"{FechaCarpeta}_{factura.MOD}_{factura.TIPO}_{factura.SUBTIPO}_{GloUnicoRefereService.ExtraerFactura(factura.FACTURA)}";
                 // CreateDirectory does nothing when the folder exists, so reprocessing an invoice
                 // is harmless.
-                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(empresa.PathRefere, MombreCarpeta));
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(empresa.PathRefere, NombreCarpeta));
                 factura.ADICIONAL37 = 1;
                 await gloUnicoRefereService.UpdateAsync(factura);
             }

@@ -87,9 +87,8 @@ namespace Bot_Vucem_472
         {
 
 
-            List<GLO_REFERE_UNICO> FacturasSinCarpeta = new List<GLO_REFERE_UNICO>();
 
-            FacturasSinCarpeta = await gloUnicoRefereService.GetAllWithoutFolder();
+            List<GLO_REFERE_UNICO> FacturasSinCarpeta = await gloUnicoRefereService.GetAllWithoutFolder();
 
             foreach (var factura in FacturasSinCarpeta)
             {
@@ -119,11 +118,10 @@ namespace Bot_Vucem_472
 
             foreach (string archivo in System.IO.Directory.GetFiles(empresa.PathConsolid, "*.pdf", System.IO.SearchOption.AllDirectories))
             {
-                List<VUC_CATEGORIAS> EdocumentsOperacion = new List<VUC_CATEGORIAS>();
                 // The full table is reloaded for every file, so files added earlier in this loop
                 // are seen as duplicates. The same content saved in two paths is registered only
                 // once.
-                EdocumentsOperacion = await vucCategoriasService.GetAll();
+                List<VUC_CATEGORIAS> EdocumentsOperacion = await vucCategoriasService.GetAll();
                 string hashArchivo = await ObtenerHash160(archivo);
                 if (!EdocumentsOperacion.Any(d => d.Adicional25 == hashArchivo))
                 {
@@ -169,12 +167,10 @@ namespace Bot_Vucem_472
         private async Task RecorrerVUCCATEGORIAS(MillenniumContext db, Empresa empresa)
         {
 
-            List<VUC_CATEGORIAS> RegistrosDigitalizar = new List<VUC_CATEGORIAS>();
-            RegistrosDigitalizar = await vucCategoriasService.GetRegistrosDigitalizar();
+            List<VUC_CATEGORIAS> RegistrosDigitalizar = await vucCategoriasService.GetRegistrosDigitalizar();
 
 
-            DatosEmisor datosEmisor = new DatosEmisor();
-            datosEmisor = await datosEmisorService.GetSecundario();
+            DatosEmisor datosEmisor = await datosEmisorService.GetSecundario();
 
             var logManager = new TextLog();
 
@@ -455,11 +451,9 @@ namespace Bot_Vucem_472
 
         private async Task RecorrerVUCDIGITALIZACION(MillenniumContext db, Empresa empresa)
         {
-            List<VUC_DIGITALIZACION> RegistrosDigitalizar = new List<VUC_DIGITALIZACION>();
 
-            RegistrosDigitalizar = await vucDigitalizacionService.GetRegistrosDigitalizar();
-            DatosEmisor datosEmisor = new DatosEmisor();
-            datosEmisor = await datosEmisorService.GetSecundario();
+            List<VUC_DIGITALIZACION> RegistrosDigitalizar = await vucDigitalizacionService.GetRegistrosDigitalizar();
+            DatosEmisor datosEmisor = await datosEmisorService.GetSecundario();
 
             if (datosEmisor != null && RegistrosDigitalizar.Count > 0)
             {
@@ -598,7 +592,7 @@ namespace Bot_Vucem_472
 
             var servicio = new VucemService(endpoint);
 
-            VucemResponse respuesta = new VucemResponse();
+            VucemResponse respuesta;
             // endpoint holds a URL here, so both branches send the same request with an empty
             // action.
             if (endpoint == "Digitalizacion")
@@ -613,8 +607,7 @@ namespace Bot_Vucem_472
             if (respuesta.Exitoso)
             {
                 string xmlExtraido = await ExtraerXmlDeMime(respuesta.RawResponse);
-                Envelope RespuestaVucem = new Envelope();
-                RespuestaVucem = await LeerRespuesta(xmlExtraido);
+                Envelope RespuestaVucem = await LeerRespuesta(xmlExtraido);
 
                 // en Accion va el tipo de operacion a enviar o si es consulta de operacion
                 if (Accion == "Digitalizacion")
@@ -777,7 +770,7 @@ namespace Bot_Vucem_472
 
             var servicio = new VucemService(endpoint);
 
-            VucemResponse respuesta = new VucemResponse();
+            VucemResponse respuesta;
             if (endpoint == "Digitalizacion")
             {
                 respuesta = await servicio.EnviarPeticionAsync(xml, "");
@@ -790,8 +783,7 @@ namespace Bot_Vucem_472
             if (respuesta.Exitoso)
             {
                 string xmlExtraido = await ExtraerXmlDeMime(respuesta.RawResponse);
-                Envelope RespuestaVucem = new Envelope();
-                RespuestaVucem = await LeerRespuesta(xmlExtraido);
+                Envelope RespuestaVucem = await LeerRespuesta(xmlExtraido);
 
                 // en Accion va el tipo de operacion a enviar o si es consulta de operacion
                 if (Accion == "Digitalizacion")

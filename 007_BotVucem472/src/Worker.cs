@@ -984,8 +984,7 @@ namespace Bot_Vucem_472
             var firma = rsa.SignData(data, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
 
             // Convertir a Base64
-            string firmaBase64 = Convert.ToBase64String(firma);
-            return firmaBase64;
+            return Convert.ToBase64String(firma);
         }
         /// <summary>
         /// This accepts a PEM that yields either a key pair (traditional "RSA PRIVATE KEY") or bare

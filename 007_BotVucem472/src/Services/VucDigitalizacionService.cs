@@ -77,9 +77,8 @@ namespace Bot_Vucem_472.Services
         //Consulta Digitalizacion
         public async Task<List<VUC_DIGITALIZACION>> GetallByModTipoSubtipoFactura(string mod, string tipo, string subtipo, string factura)
         {
-            var Digit = await _context.VUC_DIGITALIZACION
+            return await _context.VUC_DIGITALIZACION
                 .Where(v => v.MOD == mod && v.TIPO == tipo && v.SUBTIPO == subtipo && v.FACTURA == factura).ToListAsync();
-            return Digit;
         }
 
         /// <summary>
@@ -87,10 +86,9 @@ namespace Bot_Vucem_472.Services
         /// </summary>
         public async Task<List<VUC_DIGITALIZACION>> GetRegistrosDigitalizar()
         {
-            var digitalizar = await _context.VUC_DIGITALIZACION
+            return await _context.VUC_DIGITALIZACION
                 .Where(v => v.ESTATUS != "C" && v.ESTATUS != "P" && v.ESTATUS != "F" && v.ESTATUS != "E")
             .ToListAsync();
-            return digitalizar;
         }
 
     }

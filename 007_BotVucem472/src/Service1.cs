@@ -26,18 +26,18 @@ namespace Bot_Vucem_472
 
         protected override void OnStart(string[] args)
         {
-            // ?? Resetear flag de stop
+            // Resetear flag de stop
             _stopRequested = false;
             _logManager.WriteLog("Servicio iniciado.",true);
 
-            // ?? Iniciar hilo independiente de SCM
+            // Iniciar hilo independiente de SCM
             StartWorker();
         }
         protected override void OnStop()
         {
 
             _logManager.WriteLog("Servicio detenido.", true);
-            // ?? Pedir al worker que termine
+            // Pedir al worker que termine
             StopWorker();
         }
 
@@ -143,7 +143,7 @@ namespace Bot_Vucem_472
                             }
 
 
-                            // OY1⁄20 Solo espera si seguimos vivos
+                            // Solo espera si seguimos vivos
                             await Task.Delay(1000, token);
 
                         }

@@ -97,7 +97,7 @@ namespace Bot_Vucem_472
             var text = File.ReadAllText(iniPath);
             string desencriptado = "";
 
-            // 3) Desencriptas sólo el contenido
+            // Desencriptas sólo el contenido
             try
             {
                 var des = new Utils.Desencriptar();
@@ -116,7 +116,7 @@ namespace Bot_Vucem_472
                 _logManager.WriteLog("Error al desencriptar INI: " + ex.Message, true);
             }
 
-            // 4) Defines cómo leer el ini
+            // Defines cómo leer el ini
                 _logManager.WriteLog("Obteniendo configurador", true);
                 var config = Newtonsoft.Json.JsonConvert.DeserializeObject<Models.Configuracion>(desencriptado);
                 // The company loop only runs when the decrypted text deserialized to a

@@ -27,7 +27,7 @@ namespace Bot_Vucem_472
         public GloUnicoRefereService gloUnicoRefereService;
         public VucDigitalizacionService vucDigitalizacionService;
         public VucCategoriasService vucCategoriasService;
-        public VucErroresService vucErrores;
+        public VucErroresService vucErroresService;
         public DatosEmisorService datosEmisorService;
         public CrearXML crearXML;
         private bool vucemDisponible;
@@ -51,7 +51,7 @@ namespace Bot_Vucem_472
                     gloUnicoRefereService = new GloUnicoRefereService(db);
                     vucDigitalizacionService = new VucDigitalizacionService(db);
                     vucCategoriasService = new VucCategoriasService(db);
-                    vucErrores = new VucErroresService(db);
+                    vucErroresService = new VucErroresService(db);
                     datosEmisorService = new DatosEmisorService(db);
 
 
@@ -212,7 +212,7 @@ namespace Bot_Vucem_472
                                 TABLA = "VUC_CATEGORIAS",
                                 ERRORES = ex.Message
                             };
-                            await vucErrores.AddAsync(registroError);
+                            await vucErroresService.AddAsync(registroError);
                             registro.Adicional41 = "F";
                             await vucCategoriasService.UpdateAsync(registro);
                             continue;
@@ -487,7 +487,7 @@ namespace Bot_Vucem_472
                                 TABLA = "VUC_DIGITALIZACION",
                                 ERRORES = ex.Message
                             };
-                            await vucErrores.AddAsync(registroError);
+                            await vucErroresService.AddAsync(registroError);
                             registro.ESTATUS = "F";
                             await vucDigitalizacionService.UpdateAsync(registro);
                             continue;
@@ -635,7 +635,7 @@ namespace Bot_Vucem_472
                                 TABLA = "VUC_DIGITALIZACION",
                                 ERRORES = RespuestaVucem.Body.Registro.Acuse.Mensaje
                             };
-                            await vucErrores.AddAsync(registroError);
+                            await vucErroresService.AddAsync(registroError);
                             registro.ESTATUS = "F";
                             await vucDigitalizacionService.UpdateAsync(registro);
                             return false;
@@ -661,7 +661,7 @@ namespace Bot_Vucem_472
                                 ERRORES = error
                             };
 
-                            await vucErrores.AddAsync(registroError);
+                            await vucErroresService.AddAsync(registroError);
                             registro.ESTATUS = "F";
                             await vucDigitalizacionService.UpdateAsync(registro);
                         }
@@ -701,7 +701,7 @@ namespace Bot_Vucem_472
                                     TABLA = "VUC_DIGITALIZACION",
                                     ERRORES = error
                                 };
-                                await vucErrores.AddAsync(registroError);
+                                await vucErroresService.AddAsync(registroError);
                                 registro.ESTATUS = "F";
                                 await vucDigitalizacionService.UpdateAsync(registro);
                             }
@@ -724,7 +724,7 @@ namespace Bot_Vucem_472
                                 TABLA = "VUC_DIGITALIZACION",
                                 ERRORES = error
                             };
-                            await vucErrores.AddAsync(registroError);
+                            await vucErroresService.AddAsync(registroError);
                             registro.ESTATUS = "F";
                             await vucDigitalizacionService.UpdateAsync(registro);
                         }
@@ -751,7 +751,7 @@ namespace Bot_Vucem_472
                     TABLA = "VUC_DIGITALIZACION",
                     ERRORES = respuesta.MensajeError
                 };
-                await vucErrores.AddAsync(registroError);
+                await vucErroresService.AddAsync(registroError);
                 registro.ESTATUS = "F";
                 await vucDigitalizacionService.UpdateAsync(registro);
                 return false;
@@ -811,7 +811,7 @@ namespace Bot_Vucem_472
                                 ERRORES = RespuestaVucem.Body.Registro.Acuse.Mensaje
                             };
 
-                            await vucErrores.AddAsync(registroError);
+                            await vucErroresService.AddAsync(registroError);
                             registro.Adicional41 = "F";
                             await vucCategoriasService.UpdateAsync(registro);
                             return false;
@@ -841,7 +841,7 @@ namespace Bot_Vucem_472
                             {
                                 logManager.WriteLog($"Error VUC_CATEGORIAS: {err}", true);
                             }
-                            await vucErrores.AddAsync(registroError);
+                            await vucErroresService.AddAsync(registroError);
                             registro.Adicional41 = "F";
                             await vucCategoriasService.UpdateAsync(registro);
                         }
@@ -879,7 +879,7 @@ namespace Bot_Vucem_472
                                     ERRORES = error
                                 };
 
-                                await vucErrores.AddAsync(registroError);
+                                await vucErroresService.AddAsync(registroError);
                                 registro.Adicional41 = "F";
                                 await vucCategoriasService.UpdateAsync(registro);
                             }
@@ -903,7 +903,7 @@ namespace Bot_Vucem_472
                                 ERRORES = error
                             };
 
-                            await vucErrores.AddAsync(registroError);
+                            await vucErroresService.AddAsync(registroError);
                             registro.Adicional41 = "F";
                             await vucCategoriasService.UpdateAsync(registro);
                         }
@@ -933,7 +933,7 @@ namespace Bot_Vucem_472
                     ERRORES = respuesta.MensajeError
                 };
 
-                await vucErrores.AddAsync(registroError);
+                await vucErroresService.AddAsync(registroError);
                 registro.Adicional41 = "F";
                 await vucCategoriasService.UpdateAsync(registro);
                 return false;

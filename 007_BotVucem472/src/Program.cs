@@ -9,7 +9,7 @@ namespace Bot_Vucem_472
             // Detecta si se ejecuta como consola
             if (System.Environment.UserInteractive)
             {
-                var service = new Bot_Vucem_472.Service1();
+                var service = new Service1();
                 service.StartDebug();
                 System.Console.WriteLine("Presiona ENTER para salir...");
                 System.Console.ReadLine();
@@ -20,7 +20,7 @@ namespace Bot_Vucem_472
             else
             {
                 // Ejecución como servicio normal
-                ServiceBase.Run(new System.ServiceProcess.ServiceBase[] { new Bot_Vucem_472.Service1() });
+                ServiceBase.Run(new ServiceBase[] { new Service1() });
             }
         }
     }

@@ -1,7 +1,5 @@
-using CargaBoms.Models;
 using CargaBoms.Data;
 using CargaBoms.Services;
-using Microsoft.EntityFrameworkCore;
 using System.Text;
 
 
@@ -29,8 +27,6 @@ class Program
             connectionString = "Server=servidor.example;Database=BaseDatos;User Id=usuario;Password=<password>;TrustServerCertificate=True;";
             rutaLog = "C:\\Users\\usuario\\Documents\\ImportarBoms\\BOMS_202606101608_Resultado.txt";
         }
-
-        await GetContext(connectionString);
 
         LimpiarDelimitadorBoms(rutaArchivo);
         await ImportarAsync(rutaArchivo, rutaLog);

@@ -26,18 +26,18 @@ namespace Bot_Vucem_472
 
         protected override void OnStart(string[] args)
         {
-            // ?? Resetear flag de stop
+            // Resetear flag de stop
             _stopRequested = false;
             _logManager.WriteLog("Servicio iniciado.",true);
 
-            // ?? Iniciar hilo independiente de SCM
+            // Iniciar hilo independiente de SCM
             StartWorker();
         }
         protected override void OnStop()
         {
 
             _logManager.WriteLog("Servicio detenido.", true);
-            // ?? Pedir al worker que termine
+            // Pedir al worker que termine
             StopWorker();
         }
 
@@ -97,7 +97,7 @@ namespace Bot_Vucem_472
             var text = File.ReadAllText(iniPath);
             string desencriptado = "";
 
-            // 3) Desencriptas sólo el contenido
+            // Desencriptas sólo el contenido
             try
             {
                 var des = new Utils.Desencriptar();
@@ -116,7 +116,7 @@ namespace Bot_Vucem_472
                 _logManager.WriteLog("Error al desencriptar INI: " + ex.Message, true);
             }
 
-            // 4) Defines cómo leer el ini
+            // Defines cómo leer el ini
                 _logManager.WriteLog("Obteniendo configurador", true);
                 var config = Newtonsoft.Json.JsonConvert.DeserializeObject<Models.Configuracion>(desencriptado);
                 // The company loop only runs when the decrypted text deserialized to a
@@ -143,7 +143,7 @@ namespace Bot_Vucem_472
                             }
 
 
-                            // OY1⁄20 Solo espera si seguimos vivos
+                            // Solo espera si seguimos vivos
                             await Task.Delay(1000, token);
 
                         }

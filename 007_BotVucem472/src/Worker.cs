@@ -27,7 +27,7 @@ namespace Bot_Vucem_472
         public GloUnicoRefereService gloUnicoRefereService;
         public VucDigitalizacionService vucDigitalizacionService;
         public VucCategoriasService vucCategoriasService;
-        public VucErroresService vucErrores;
+        public VucErroresService vucErroresService;
         public DatosEmisorService datosEmisorService;
         public CrearXML crearXML;
         private bool vucemDisponible;
@@ -51,7 +51,7 @@ namespace Bot_Vucem_472
                     gloUnicoRefereService = new GloUnicoRefereService(db);
                     vucDigitalizacionService = new VucDigitalizacionService(db);
                     vucCategoriasService = new VucCategoriasService(db);
-                    vucErrores = new VucErroresService(db);
+                    vucErroresService = new VucErroresService(db);
                     datosEmisorService = new DatosEmisorService(db);
 
 
@@ -87,9 +87,8 @@ namespace Bot_Vucem_472
         {
 
 
-            List<GLO_REFERE_UNICO> FacturasSinCarpeta = new List<GLO_REFERE_UNICO>();
 
-            FacturasSinCarpeta = await gloUnicoRefereService.GetAllWithoutFolder();
+            List<GLO_REFERE_UNICO> FacturasSinCarpeta = await gloUnicoRefereService.GetAllWithoutFolder();
 
             foreach (var factura in FacturasSinCarpeta)
             {
@@ -97,10 +96,10 @@ namespace Bot_Vucem_472
                 // "2024_03_05_1_2_3_F001". RecorrerCarpetas reads fields 3 to 6 by position, so
                 // MOD, TIPO or SUBTIPO containing '_' would shift the invoice field.
                 var FechaCarpeta = factura.ADICIONAL31.ToString("yyyy_MM_dd");
-                var MombreCarpeta = $"{FechaCarpeta}_{factura.MOD}_{factura.TIPO}_{factura.SUBTIPO}_{GloUnicoRefereService.ExtraerFactura(factura.FACTURA)}";
+                var NombreCarpeta = $"{FechaCarpeta}_{factura.MOD}_{factura.TIPO}_{factura.SUBTIPO}_{GloUnicoRefereService.ExtraerFactura(factura.FACTURA)}";
                 // CreateDirectory does nothing when the folder exists, so reprocessing an invoice
                 // is harmless.
-                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(empresa.PathRefere, MombreCarpeta));
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(empresa.PathRefere, NombreCarpeta));
                 factura.ADICIONAL37 = 1;
                 await gloUnicoRefereService.UpdateAsync(factura);
             }
@@ -119,11 +118,10 @@ namespace Bot_Vucem_472
 
             foreach (string archivo in System.IO.Directory.GetFiles(empresa.PathConsolid, "*.pdf", System.IO.SearchOption.AllDirectories))
             {
-                List<VUC_CATEGORIAS> EdocumentsOperacion = new List<VUC_CATEGORIAS>();
                 // The full table is reloaded for every file, so files added earlier in this loop
                 // are seen as duplicates. The same content saved in two paths is registered only
                 // once.
-                EdocumentsOperacion = await vucCategoriasService.GetAll();
+                List<VUC_CATEGORIAS> EdocumentsOperacion = await vucCategoriasService.GetAll();
                 string hashArchivo = await ObtenerHash160(archivo);
                 if (!EdocumentsOperacion.Any(d => d.Adicional25 == hashArchivo))
                 {
@@ -150,7 +148,7 @@ namespace Bot_Vucem_472
                             continue;
                     }
 
-                    VUC_CATEGORIAS vUC_CATEGORIAS = new VUC_CATEGORIAS
+                    VUC_CATEGORIAS categoria = new VUC_CATEGORIAS
                     {
                         Adicional25 = hashArchivo,
                         Fecha_Mod_Sqldatehandle = DateTime.Now,
@@ -160,7 +158,7 @@ namespace Bot_Vucem_472
                         Descripcion = nombre,
                         Adicional26 = archivo
                     };
-                    await vucCategoriasService.AddAsync(vUC_CATEGORIAS);
+                    await vucCategoriasService.AddAsync(categoria);
                 }
 
             }
@@ -169,12 +167,10 @@ namespace Bot_Vucem_472
         private async Task RecorrerVUCCATEGORIAS(MillenniumContext db, Empresa empresa)
         {
 
-            List<VUC_CATEGORIAS> RegistrosDigitalizar = new List<VUC_CATEGORIAS>();
-            RegistrosDigitalizar = await vucCategoriasService.GetRegistrosDigitalizar();
+            List<VUC_CATEGORIAS> RegistrosDigitalizar = await vucCategoriasService.GetRegistrosDigitalizar();
 
 
-            DatosEmisor datosEmisor = new DatosEmisor();
-            datosEmisor = await datosEmisorService.GetSecundario();
+            DatosEmisor datosEmisor = await datosEmisorService.GetSecundario();
 
             var logManager = new TextLog();
 
@@ -210,13 +206,13 @@ namespace Bot_Vucem_472
                         }
                         catch (IOException ex)
                         {
-                            VUC_ERRORES vUC_ERRORES = new VUC_ERRORES()
+                            VUC_ERRORES registroError = new VUC_ERRORES()
                             {
                                 ADICIONAL5 = int.Parse(registro.Unico.ToString()),
                                 TABLA = "VUC_CATEGORIAS",
                                 ERRORES = ex.Message
                             };
-                            await vucErrores.AddAsync(vUC_ERRORES);
+                            await vucErroresService.AddAsync(registroError);
                             registro.Adicional41 = "F";
                             await vucCategoriasService.UpdateAsync(registro);
                             continue;
@@ -261,7 +257,6 @@ namespace Bot_Vucem_472
 
             var certificadoPEMEncriptada = System.Text.Encoding.UTF8.GetString(datosEmisor.ArchivoCer);
 
-            Desencriptar dESENCRIPTAR = new Desencriptar();
             logManager.WriteLog("Desencriptando certificado PEM para VUC_CATEGORIAS", true);
             string certificadoPEM = Desencriptar.DecryptFromBase64ToString(certificadoPEMEncriptada);
 
@@ -274,11 +269,9 @@ namespace Bot_Vucem_472
             certificadoPEM = certificadoPEM.Replace("\n", "");
             var ArchivoKeyEncriptada = System.Text.Encoding.UTF8.GetString(datosEmisor.ArchivoKey);
 
-            Desencriptar dESENCRIPTAR2 = new Desencriptar();
             logManager.WriteLog("Desencriptando PEM para VUC_CATEGORIAS", true);
             string ArchivoKey = Desencriptar.DecryptFromBase64ToString(ArchivoKeyEncriptada);
 
-            Desencriptar dESENCRIPTAR3 = new Desencriptar();
             logManager.WriteLog("Desencriptando password para VUC_CATEGORIAS", true);
             // The password is decrypted from the RutaArchivoKey column, not from a password
             // column.
@@ -379,7 +372,6 @@ namespace Bot_Vucem_472
             var certificadoPemEncriptados = System.Text.Encoding.UTF8.GetString(datosEmisor.ArchivoCer);
 
 
-            Desencriptar dESENCRIPTAR = new Desencriptar();
             logManager.WriteLog("Desencriptando certificado PEM para VUC_CATEGORIAS", true);
             string certificadoPEM = Desencriptar.DecryptFromBase64ToString(certificadoPemEncriptados);
             logManager.WriteLog("PEM Desencriptada para VUC_CATEGORIAS", true);
@@ -391,10 +383,8 @@ namespace Bot_Vucem_472
 
             var ArchivoKeyEncriptada = System.Text.Encoding.UTF8.GetString(datosEmisor.ArchivoKey);
 
-            Desencriptar dESENCRIPTAR2 = new Desencriptar();
             var ArchivoKey = Desencriptar.DecryptFromBase64ToString(ArchivoKeyEncriptada);
 
-            Desencriptar dESENCRIPTAR3 = new Desencriptar();
             logManager.WriteLog("Desencriptando password para VUC_CATEGORIAS", false);
             string password = Desencriptar.DecryptFromBase64ToString(datosEmisor.RutaArchivoKey);
             logManager.WriteLog("Password desencriptado para VUC_CATEGORIAS", false);
@@ -461,11 +451,9 @@ namespace Bot_Vucem_472
 
         private async Task RecorrerVUCDIGITALIZACION(MillenniumContext db, Empresa empresa)
         {
-            List<VUC_DIGITALIZACION> RegistrosDigitalizar = new List<VUC_DIGITALIZACION>();
 
-            RegistrosDigitalizar = await vucDigitalizacionService.GetRegistrosDigitalizar();
-            DatosEmisor datosEmisor = new DatosEmisor();
-            datosEmisor = await datosEmisorService.GetSecundario();
+            List<VUC_DIGITALIZACION> RegistrosDigitalizar = await vucDigitalizacionService.GetRegistrosDigitalizar();
+            DatosEmisor datosEmisor = await datosEmisorService.GetSecundario();
 
             if (datosEmisor != null && RegistrosDigitalizar.Count > 0)
             {
@@ -493,13 +481,13 @@ namespace Bot_Vucem_472
                         }
                         catch (IOException ex)
                         {
-                            VUC_ERRORES vUC_ERRORES = new VUC_ERRORES()
+                            VUC_ERRORES registroError = new VUC_ERRORES()
                             {
                                 ADICIONAL5 = int.Parse(registro.UNICO.ToString()),
                                 TABLA = "VUC_DIGITALIZACION",
                                 ERRORES = ex.Message
                             };
-                            await vucErrores.AddAsync(vUC_ERRORES);
+                            await vucErroresService.AddAsync(registroError);
                             registro.ESTATUS = "F";
                             await vucDigitalizacionService.UpdateAsync(registro);
                             continue;
@@ -534,7 +522,6 @@ namespace Bot_Vucem_472
 
             var certificadoPEMEncriptada = System.Text.Encoding.UTF8.GetString(datosEmisor.ArchivoCer);
 
-            Desencriptar dESENCRIPTAR = new Desencriptar();
             string certificadoPEM = Desencriptar.DecryptFromBase64ToString(certificadoPEMEncriptada);
 
 
@@ -543,10 +530,8 @@ namespace Bot_Vucem_472
             certificadoPEM = certificadoPEM.Replace("\n", "");
             var ArchivoKeyEncriptada = System.Text.Encoding.UTF8.GetString(datosEmisor.ArchivoKey);
 
-            Desencriptar dESENCRIPTAR2 = new Desencriptar();
             string ArchivoKey = Desencriptar.DecryptFromBase64ToString(ArchivoKeyEncriptada);
 
-            Desencriptar dESENCRIPTAR3 = new Desencriptar();
             string password = Desencriptar.DecryptFromBase64ToString(datosEmisor.RutaArchivoKey);
 
 
@@ -607,7 +592,7 @@ namespace Bot_Vucem_472
 
             var servicio = new VucemService(endpoint);
 
-            VucemResponse respuesta = new VucemResponse();
+            VucemResponse respuesta;
             // endpoint holds a URL here, so both branches send the same request with an empty
             // action.
             if (endpoint == "Digitalizacion")
@@ -622,8 +607,7 @@ namespace Bot_Vucem_472
             if (respuesta.Exitoso)
             {
                 string xmlExtraido = await ExtraerXmlDeMime(respuesta.RawResponse);
-                Envelope RespuestaVucem = new Envelope();
-                RespuestaVucem = await LeerRespuesta(xmlExtraido);
+                Envelope RespuestaVucem = await LeerRespuesta(xmlExtraido);
 
                 // en Accion va el tipo de operacion a enviar o si es consulta de operacion
                 if (Accion == "Digitalizacion")
@@ -645,13 +629,13 @@ namespace Bot_Vucem_472
                         }
                         else
                         {
-                            VUC_ERRORES vUC_ERRORES7 = new VUC_ERRORES()
+                            VUC_ERRORES registroError = new VUC_ERRORES()
                             {
                                 ADICIONAL5 = int.Parse(registro.UNICO.ToString()),
                                 TABLA = "VUC_DIGITALIZACION",
                                 ERRORES = RespuestaVucem.Body.Registro.Acuse.Mensaje
                             };
-                            await vucErrores.AddAsync(vUC_ERRORES7);
+                            await vucErroresService.AddAsync(registroError);
                             registro.ESTATUS = "F";
                             await vucDigitalizacionService.UpdateAsync(registro);
                             return false;
@@ -670,14 +654,14 @@ namespace Bot_Vucem_472
                             {
                                 return false;
                             }
-                            VUC_ERRORES vUC_ERRORES6 = new VUC_ERRORES()
+                            VUC_ERRORES registroError = new VUC_ERRORES()
                             {
                                 ADICIONAL5 = int.Parse(registro.UNICO.ToString()),
                                 TABLA = "VUC_DIGITALIZACION",
                                 ERRORES = error
                             };
 
-                            await vucErrores.AddAsync(vUC_ERRORES6);
+                            await vucErroresService.AddAsync(registroError);
                             registro.ESTATUS = "F";
                             await vucDigitalizacionService.UpdateAsync(registro);
                         }
@@ -711,13 +695,13 @@ namespace Bot_Vucem_472
                                 {
                                     return false;
                                 }
-                                VUC_ERRORES vUC_ERRORES5 = new VUC_ERRORES()
+                                VUC_ERRORES registroError = new VUC_ERRORES()
                                 {
                                     ADICIONAL5 = int.Parse(registro.UNICO.ToString()),
                                     TABLA = "VUC_DIGITALIZACION",
                                     ERRORES = error
                                 };
-                                await vucErrores.AddAsync(vUC_ERRORES5);
+                                await vucErroresService.AddAsync(registroError);
                                 registro.ESTATUS = "F";
                                 await vucDigitalizacionService.UpdateAsync(registro);
                             }
@@ -734,13 +718,13 @@ namespace Bot_Vucem_472
                             {
                                 return false;
                             }
-                            VUC_ERRORES vUC_ERRORES4 = new VUC_ERRORES()
+                            VUC_ERRORES registroError = new VUC_ERRORES()
                             {
                                 ADICIONAL5 = int.Parse(registro.UNICO.ToString()),
                                 TABLA = "VUC_DIGITALIZACION",
                                 ERRORES = error
                             };
-                            await vucErrores.AddAsync(vUC_ERRORES4);
+                            await vucErroresService.AddAsync(registroError);
                             registro.ESTATUS = "F";
                             await vucDigitalizacionService.UpdateAsync(registro);
                         }
@@ -761,13 +745,13 @@ namespace Bot_Vucem_472
                 {
                     return false;
                 }
-                VUC_ERRORES vUC_ERRORES3 = new VUC_ERRORES()
+                VUC_ERRORES registroError = new VUC_ERRORES()
                 {
                     ADICIONAL5 = int.Parse(registro.UNICO.ToString()),
                     TABLA = "VUC_DIGITALIZACION",
                     ERRORES = respuesta.MensajeError
                 };
-                await vucErrores.AddAsync(vUC_ERRORES3);
+                await vucErroresService.AddAsync(registroError);
                 registro.ESTATUS = "F";
                 await vucDigitalizacionService.UpdateAsync(registro);
                 return false;
@@ -786,7 +770,7 @@ namespace Bot_Vucem_472
 
             var servicio = new VucemService(endpoint);
 
-            VucemResponse respuesta = new VucemResponse();
+            VucemResponse respuesta;
             if (endpoint == "Digitalizacion")
             {
                 respuesta = await servicio.EnviarPeticionAsync(xml, "");
@@ -799,8 +783,7 @@ namespace Bot_Vucem_472
             if (respuesta.Exitoso)
             {
                 string xmlExtraido = await ExtraerXmlDeMime(respuesta.RawResponse);
-                Envelope RespuestaVucem = new Envelope();
-                RespuestaVucem = await LeerRespuesta(xmlExtraido);
+                Envelope RespuestaVucem = await LeerRespuesta(xmlExtraido);
 
                 // en Accion va el tipo de operacion a enviar o si es consulta de operacion
                 if (Accion == "Digitalizacion")
@@ -821,14 +804,14 @@ namespace Bot_Vucem_472
                         }
                         else
                         {
-                            VUC_ERRORES vUC_ERRORES = new VUC_ERRORES()
+                            VUC_ERRORES registroError = new VUC_ERRORES()
                             {
                                 ADICIONAL5 = int.Parse(registro.Unico.ToString()),
                                 TABLA = "VUC_CATEGORIAS",
                                 ERRORES = RespuestaVucem.Body.Registro.Acuse.Mensaje
                             };
 
-                            await vucErrores.AddAsync(vUC_ERRORES);
+                            await vucErroresService.AddAsync(registroError);
                             registro.Adicional41 = "F";
                             await vucCategoriasService.UpdateAsync(registro);
                             return false;
@@ -847,7 +830,7 @@ namespace Bot_Vucem_472
                             {
                                 return false;
                             }
-                            VUC_ERRORES vUC_ERRORES2 = new VUC_ERRORES()
+                            VUC_ERRORES registroError = new VUC_ERRORES()
                             {
                                 ADICIONAL5 = int.Parse(registro.Unico.ToString()),
                                 TABLA = "VUC_CATEGORIAS",
@@ -858,7 +841,7 @@ namespace Bot_Vucem_472
                             {
                                 logManager.WriteLog($"Error VUC_CATEGORIAS: {err}", true);
                             }
-                            await vucErrores.AddAsync(vUC_ERRORES2);
+                            await vucErroresService.AddAsync(registroError);
                             registro.Adicional41 = "F";
                             await vucCategoriasService.UpdateAsync(registro);
                         }
@@ -889,14 +872,14 @@ namespace Bot_Vucem_472
                                 {
                                     return false;
                                 }
-                                VUC_ERRORES vUC_ERRORES1 = new VUC_ERRORES()
+                                VUC_ERRORES registroError = new VUC_ERRORES()
                                 {
                                     ADICIONAL5 = int.Parse(registro.Unico.ToString()),
                                     TABLA = "VUC_CATEGORIAS",
                                     ERRORES = error
                                 };
 
-                                await vucErrores.AddAsync(vUC_ERRORES1);
+                                await vucErroresService.AddAsync(registroError);
                                 registro.Adicional41 = "F";
                                 await vucCategoriasService.UpdateAsync(registro);
                             }
@@ -913,14 +896,14 @@ namespace Bot_Vucem_472
                             {
                                 return false;
                             }
-                            VUC_ERRORES vUC_ERRORES = new VUC_ERRORES()
+                            VUC_ERRORES registroError = new VUC_ERRORES()
                             {
                                 ADICIONAL5 = int.Parse(registro.Unico.ToString()),
                                 TABLA = "VUC_CATEGORIAS",
                                 ERRORES = error
                             };
 
-                            await vucErrores.AddAsync(vUC_ERRORES);
+                            await vucErroresService.AddAsync(registroError);
                             registro.Adicional41 = "F";
                             await vucCategoriasService.UpdateAsync(registro);
                         }
@@ -943,14 +926,14 @@ namespace Bot_Vucem_472
                 {
                     return false;
                 }
-                VUC_ERRORES vUC_ERRORES5 = new VUC_ERRORES()
+                VUC_ERRORES registroError = new VUC_ERRORES()
                 {
                     ADICIONAL5 = int.Parse(registro.Unico.ToString()),
                     TABLA = "VUC_CATEGORIAS",
                     ERRORES = respuesta.MensajeError
                 };
 
-                await vucErrores.AddAsync(vUC_ERRORES5);
+                await vucErroresService.AddAsync(registroError);
                 registro.Adicional41 = "F";
                 await vucCategoriasService.UpdateAsync(registro);
                 return false;
@@ -1001,8 +984,7 @@ namespace Bot_Vucem_472
             var firma = rsa.SignData(data, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
 
             // Convertir a Base64
-            string firmaBase64 = Convert.ToBase64String(firma);
-            return firmaBase64;
+            return Convert.ToBase64String(firma);
         }
         /// <summary>
         /// This accepts a PEM that yields either a key pair (traditional "RSA PRIVATE KEY") or bare
@@ -1059,18 +1041,18 @@ namespace Bot_Vucem_472
             {
                 // The folder's own name, whatever the base path looks like.
                 string carpetaTrabajo = carpeta.Info.Name;
-                Carpeta carpeta1 = new Carpeta();
+                Carpeta datosCarpeta = new Carpeta();
                 string[] partes = carpetaTrabajo.Split('_');
-                carpeta1.Mod = partes[3];
-                carpeta1.Tipo = partes[4];
-                carpeta1.Subtipo = partes[5];
-                carpeta1.Factura = partes[6];
-                carpeta1.Fecha = carpeta.Fecha;
+                datosCarpeta.Mod = partes[3];
+                datosCarpeta.Tipo = partes[4];
+                datosCarpeta.Subtipo = partes[5];
+                datosCarpeta.Factura = partes[6];
+                datosCarpeta.Fecha = carpeta.Fecha;
                 // Invoices already marked processed are skipped entirely, so new PDFs added to
                 // their folders are ignored.
-                if (!await gloUnicoRefereService.FacturaProcesada(carpeta1.Mod, carpeta1.Tipo, carpeta1.Subtipo, carpeta1.Factura))
+                if (!await gloUnicoRefereService.FacturaProcesada(datosCarpeta.Mod, datosCarpeta.Tipo, datosCarpeta.Subtipo, datosCarpeta.Factura))
                 {
-                    List<VUC_DIGITALIZACION> DocumentosDigitales = await vucDigitalizacionService.GetallByModTipoSubtipoFactura(carpeta1.Mod, carpeta1.Tipo, carpeta1.Subtipo, carpeta1.Factura);
+                    List<VUC_DIGITALIZACION> DocumentosDigitales = await vucDigitalizacionService.GetallByModTipoSubtipoFactura(datosCarpeta.Mod, datosCarpeta.Tipo, datosCarpeta.Subtipo, datosCarpeta.Factura);
                     foreach (string archivo in Directory.GetFiles(carpeta.Info.FullName, "*.pdf", SearchOption.AllDirectories))
                     {
                         string hashArchivo = await ObtenerHash160(archivo);
@@ -1120,10 +1102,10 @@ namespace Bot_Vucem_472
                             }
                             VUC_DIGITALIZACION vuc_digitalizacion = new VUC_DIGITALIZACION
                             {
-                                MOD = carpeta1.Mod,
-                                TIPO = carpeta1.Tipo,
-                                SUBTIPO = carpeta1.Subtipo,
-                                FACTURA = carpeta1.Factura,
+                                MOD = datosCarpeta.Mod,
+                                TIPO = datosCarpeta.Tipo,
+                                SUBTIPO = datosCarpeta.Subtipo,
+                                FACTURA = datosCarpeta.Factura,
                                 HASH = hashArchivo,
                                 FECHA_MOD_SQLDATEHANDLE = DateTime.Now,
                                 HORA_MOD_SQLDATEHANDLE = DateTime.Now,

@@ -45,8 +45,8 @@ namespace VucemDLL.Services
             string baseDir = AppDomain.CurrentDomain.BaseDirectory;
 
             //Concatena
-            string rutaXSD = Path.Combine(baseDir, "vucem.xslt");
-            transform.Load(rutaXSD); //Carga el xslt
+            string rutaXSLT = Path.Combine(baseDir, "vucem.xslt");
+            transform.Load(rutaXSLT); //Carga el xslt
             var writer = new System.IO.StringWriter(); //Objeto
             var resultadoXml = System.Xml.XmlWriter.Create(writer, transform.OutputSettings); //Objeto
             // The transform output is the original string, not XML: the stylesheet's text output
@@ -55,16 +55,16 @@ namespace VucemDLL.Services
          
 
 
-            string result = writer.ToString(); //Aqi se guarda la cadena original
+            string cadenaOriginal = writer.ToString(); //Aqi se guarda la cadena original
             // Only LF is removed; a CR left in the transform output stays in the signed string.
-            result = result.Replace("\n", ""); //Formateada
+            cadenaOriginal = cadenaOriginal.Replace("\n", ""); //Formateada
 
     
             // 5. Firmar XML
-            string firma = this.Sellar(result);
+            string firma = this.Sellar(cadenaOriginal);
 
             // 4. Editar XML
-            EditarXMLCove(rutaXML,result, firma); //Formatea en txt, xslt, xml
+            EditarXMLCove(rutaXML,cadenaOriginal, firma); //Formatea en txt, xslt, xml
 
             //Preparar petición y llamar a cliente SOAP (ejemplo síncrono)
             var servicio = new VucemService("https://www.ventanillaunica.gob.mx/ventanilla/RecibirCoveService");
@@ -175,8 +175,7 @@ namespace VucemDLL.Services
     var serializer = new XmlSerializer(typeof(RespuestaVucemDigitalizacionXML.Envelope));
     using (var reader = new StringReader(xmlExtraido))
     {
-        var resultado = (RespuestaVucemDigitalizacionXML.Envelope)serializer.Deserialize(reader);
-        return resultado;
+        return (RespuestaVucemDigitalizacionXML.Envelope)serializer.Deserialize(reader);
     }
 }
 
@@ -226,8 +225,7 @@ namespace VucemDLL.Services
 
         // 1. Generar la cadena original desde el XML
         var obtenerCadena = new ObtenerCadenaOriginalMV();
-        string cadenaOriginal = "";
-        cadenaOriginal = obtenerCadena.ObtenerCadenaOriginal(rutaXML);
+        string cadenaOriginal = obtenerCadena.ObtenerCadenaOriginal(rutaXML);
         // 2. Limpiar saltos de línea (si los hay)
         cadenaOriginal = cadenaOriginal.Replace("\n", "");
 
@@ -329,13 +327,13 @@ private void EditarXMLMV(string rutaXML, string cadenaOriginal, string sello)
 /// so characters outside Latin-1 become '?' before hashing, and the verifier must use the same
 /// encoding.
 /// </summary>
-private string Sellar(string result)
+private string Sellar(string cadenaOriginal)
 {
-    string rutaLlavePem=Llave.FormatoPEM;
-    byte[] cadenaBytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(result);
+    string llavePem=Llave.FormatoPEM;
+    byte[] cadenaBytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(cadenaOriginal);
 
     // The key is parsed from PEM on every signature.
-    RSA rsa = CargarRSADesdePEMString(rutaLlavePem);
+    RSA rsa = CargarRSADesdePEMString(llavePem);
     byte[] firma = rsa.SignData(cadenaBytes, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
 
     return Convert.ToBase64String(firma);
@@ -361,8 +359,7 @@ public string FirmarXML(string rutaXML) {
 
         // 1. Generar la cadena original desde el XML
         var obtenerCadena = new ObtenerCadenaOriginalMV();
-        string cadenaOriginal = "";
-        cadenaOriginal = obtenerCadena.ObtenerCadenaOriginal(rutaXML);
+        string cadenaOriginal = obtenerCadena.ObtenerCadenaOriginal(rutaXML);
         // 2. Limpiar saltos de línea (si los hay)
         cadenaOriginal = cadenaOriginal.Replace("\n", "");
 
@@ -537,7 +534,7 @@ public string FirmarXML(string rutaXML) {
             string contraseña = "";
             string numeroOperacion = "";
 
-            string rawResponse2 = "";
+            string xmlCompleto = "";
 
         TextLog.WriteLog("\nRuta del archivo: " + rutaXML);
         TextLog.WriteLog("\nNombre del archivo:" + fileName);
@@ -560,8 +557,7 @@ public string FirmarXML(string rutaXML) {
             var obtenerCadena = new ObtenerCadenaOriginalMV();
 
                 /*==================== ESTE BLOQUE ES PARA ENVIAR LA PETICION ===========================*/
-                string cadenaOriginal = "";
-                cadenaOriginal = obtenerCadena.ObtenerCadenaOriginal(rutaXML);
+                string cadenaOriginal = obtenerCadena.ObtenerCadenaOriginal(rutaXML);
                 cadenaOriginal = cadenaOriginal.Replace("\n", "");
 
                 XDocument doc = XDocument.Load(rutaXML);
@@ -607,28 +603,28 @@ public string FirmarXML(string rutaXML) {
 
                 /*==================== ESTE BLOQUE ES HASTA AQUI ===========================*/
 
-                rawResponse2 =  ExtraerXmlDeMime(rawResponse);
+                xmlCompleto =  ExtraerXmlDeMime(rawResponse);
                 // With no envelope to cut out, the raw text (HTTP error or exception message) is returned.
-                if (string.IsNullOrEmpty(rawResponse2) && rawResponse != "")
+                if (string.IsNullOrEmpty(xmlCompleto) && rawResponse != "")
                 {
                     return rawResponse;
                 }
         }
         
             try{
-                // In the query-file path rawResponse2 is still "", so parsing is skipped and the
+                // In the query-file path xmlCompleto is still "", so parsing is skipped and the
                 // number from the file is used.
-                if (rawResponse2 != ""){
+                if (xmlCompleto != ""){
                     // numeroOperacion is looked up with no namespace; a namespaced element is not
                     // matched and the reply is returned unchanged.
-                    var numeroOperacionNode = XDocument.Parse(rawResponse2)
+                    var numeroOperacionNode = XDocument.Parse(xmlCompleto)
                     .Descendants("numeroOperacion")
                     .FirstOrDefault();
 
             // Si el nodo no existe, regresa la respuesta tal cual
                 if (numeroOperacionNode == null)
                 {
-                    return rawResponse2;
+                    return xmlCompleto;
                 }
 
                 numeroOperacion = numeroOperacionNode.Value.Trim();
@@ -636,13 +632,13 @@ public string FirmarXML(string rutaXML) {
                 // Si es literalmente "0", regresa la respuesta tal cual
                 if (numeroOperacion == "0")
                 {
-                    return rawResponse2;
+                    return xmlCompleto;
                 }
                 }
 
                 /* ESTE ES EL BLOQUE PARA OBTENER EL XML DE CONSULTA, QUE SOLO REQUIERE EL NUMERO DE OPERACIÓN, NO EL XML COMPLETO DE ENVIO DE MV ENTONCES SE VUELVE A GENERAR EL XML */
 
-            string FechaActual = "Timestamp-" + System.Guid.NewGuid().ToString();
+            string idTimestamp = "Timestamp-" + System.Guid.NewGuid().ToString();
             // Created and Expires are UTC with a 2-minute window, for example 10:00:00Z to
             // 10:02:00Z, so the query must reach the server within that time.
             string FechaCreacion = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
@@ -667,7 +663,7 @@ public string FirmarXML(string rutaXML) {
                                 new XElement(wsse + "Password", new XAttribute("Type", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText"), contraseña)
                             ),
                             new XElement(wsu + "Timestamp",
-                                new XAttribute(wsu + "Id", FechaActual),
+                                new XAttribute(wsu + "Id", idTimestamp),
                                 new XElement(wsu + "Created", FechaCreacion),
                                 new XElement(wsu + "Expires", FechaExpiracion)
                             )
@@ -694,7 +690,7 @@ public string FirmarXML(string rutaXML) {
         catch {
             // Any failure while parsing, building or sending the query returns the submission
             // reply instead.
-            return rawResponse2;
+            return xmlCompleto;
         }
     }
 
